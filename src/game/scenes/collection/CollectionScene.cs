@@ -231,7 +231,7 @@ namespace Assets.game.scenes.collection
                                 "epic", epicKnives);
                         }),
                     items = Atom.Func(() => m_hiddenKnives.value
-                        .OrderByDescending(def => def.price.type == PriceType.Ad ? 1 : 0)
+                        .OrderByDescending(def => def.price.type == PriceType.Ads ? 1 : 0)
                         .Select(def => CreateListKnifeItemModel(def)).ToArray())
                 });
         }
@@ -421,10 +421,10 @@ namespace Assets.game.scenes.collection
                 // Only ad and token prices are reported; other price types send no purchase event.
                 switch (knifeDef.price.type)
 	            {
-                    case PriceType.Ad:
+                    case PriceType.Ads:
                         m_analytics.WatchCollectionRewardedAd(knifeDef.key);
                         break;
-                    case PriceType.Token:
+                    case PriceType.IAP:
                         m_analytics.PurchaseKnife(knifeDef.rarity, knifeDef.key);
                         break;
 	            }

@@ -11,6 +11,7 @@ using DraneTro.Async;
 using DraneTro.Localization;
 using DraneTro.Unity;
 using DraneTro.resources;
+using Shared.Utils;
 using UnityEngine;
 
 namespace Assets.game.scenes.dailyBonus {

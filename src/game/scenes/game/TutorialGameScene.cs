@@ -1,4 +1,5 @@
 using Assets.game.logic.analytics;
+using Assets.game.logic.playground;
 using Assets.game.logic.playground.unity;
 using Assets.game.logic.tutorial;
 using Assets.game.scenes.game.inputModules;
@@ -7,14 +8,14 @@ using DraneTro.Async;
 using DraneTro.Logging;
 using System.Collections.Generic;
 using UnityEngine;
-using Assets.game.logic.adsTimeBonus;
+using Assets.game.logic.dailyBonus;
 using DraneTro.Localization;
 using Assets.game.logic;
 
 namespace Assets.game.scenes.game {
 	class TutorialGameScene : GameScene {
 		readonly Tutorial m_tutorial = DraneTro.Unity.Locator.Resolve<Tutorial>();
-		readonly AdsTimeBonus m_dailyBonus = DraneTro.Unity.Locator.Resolve<AdsTimeBonus>();
+		readonly DailyBonus m_dailyBonus = DraneTro.Unity.Locator.Resolve<DailyBonus>();
 		static readonly ILog m_log = LogManager.GetLogger("Tutorial");
 
 		readonly GameTutorialModel m_tutorialModel;

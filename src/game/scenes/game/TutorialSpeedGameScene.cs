@@ -116,5 +116,13 @@ namespace Assets.game.scenes.game
             // flag.
             m_tutorialShown = true;
         }
+
+        /// <summary>
+        /// The knife's modes, in the order it lists them.
+        /// </summary>
+        private KnifeMode[] GetTutorialModes()
+        {
+            return m_game.knifeDef.modes;
+        }
     }
 }

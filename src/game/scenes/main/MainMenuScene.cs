@@ -3,7 +3,7 @@ namespace Assets.game.scenes.main
     using Assets.game.logic;
     using Assets.game.logic.account;
     using Assets.game.logic.ads;
-    using Assets.game.logic.adsTimeBonus;
+    using Assets.game.logic.dailyBonus;
     using Assets.game.logic.analytics;
     using Assets.game.logic.knivesRepo;
     using Assets.game.logic.levelsRepo;
@@ -25,6 +25,7 @@ namespace Assets.game.scenes.main
     using DraneTro.resources;
     using DraneTro.Social;
     using DraneTro.Unity;
+    using Shared.Utils;
     using System;
     using System.Linq;
     using UnityEngine;
@@ -171,7 +172,7 @@ namespace Assets.game.scenes.main
                 var btn1 = Localization.Localize("EXITGAME_POPUP_OK");
                 var btn2 = Localization.Localize("EXITGAME_POPUP_NO");
 
-                return router.Alert(title, desc, button2: btn2, button1: btn1).Then((button) =>
+                return router.Alert(title, desc, true, positive: btn2, negative: btn1).Then((button) =>
                 {
                     if (button == AlertButton.Negative)
                     {
@@ -368,7 +369,7 @@ namespace Assets.game.scenes.main
 
     class MainMenuBonusViewModel : IMainMenuBonusViewModel
     {
-        readonly AdsTimeBonus m_bonus = Locator.Resolve<AdsTimeBonus>();
+        readonly DailyBonus m_bonus = Locator.Resolve<DailyBonus>();
 
         /// <summary>
         /// ready is the bonus's own hasBonus atom, so it is shared and not copied into this model.

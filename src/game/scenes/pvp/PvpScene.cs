@@ -1,11 +1,7 @@
-using Assets.game.logic.eventStrategy;
-using Assets.game.scenes.eventLogics;
-using Assets.game.views.eventProgress;
 using Assets.game.views.pvp;
 using Assets.game.logic.account;
 using Assets.game.scenes;
 using Assets.game.logic.knifeSetsRepo;
-using Assets.game.logic.socialRequests;
 using DraneTro.Logging;
 using DraneTro.Unity;
 namespace Assets.game.scenes.pvp

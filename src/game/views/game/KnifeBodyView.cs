@@ -1,4 +1,6 @@
 using Assets.game.logic.playground.common;
+using Assets.game.logic.playground;
+using Assets.game.logic.playground.unity;
 using Assets.game.model.knife;
 using UnityEngine;
 

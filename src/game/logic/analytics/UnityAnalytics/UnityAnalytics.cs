@@ -146,6 +146,70 @@ namespace Assets.game.logic.analytics.UnityAnalytics
             Analytics.CustomEvent("watchInterstitialAds");
         }
 
+        /// <summary>
+        /// The game tutorial is reported under the step "TryFlip" and keeps its own two events;
+        /// every other step goes out as one tutorial event.
+        /// </summary>
+        public void TutorialUpdate(string step, TutorialStepState state)
+        {
+            if (step == "TryFlip")
+            {
+                if (state == TutorialStepState.Started)
+                    GameTutorialStarted();
+                else
+                    GameTutorialCompleted();
+                return;
+            }
+
+            const string name = "tutorial";
+            var data = new Dictionary<string, object>
+            {
+                {"step", step},
+                {"state", state.ToString()},
+            };
+            Analytics.CustomEvent(name, data);
+        }
+
+        public void OpenView(string view)
+        {
+            const string name = "openView";
+            var data = new Dictionary<string, object>
+            {
+                {"view", view},
+            };
+            Analytics.CustomEvent(name, data);
+        }
+
+        public void OpenStarterpack(string item)
+        {
+            const string name = "openStarterpack";
+            var data = new Dictionary<string, object>
+            {
+                {"key", item},
+            };
+            Analytics.CustomEvent(name, data);
+        }
+
+        public void OpenRouletteChest(string item)
+        {
+            const string name = "openRouletteChest";
+            var data = new Dictionary<string, object>
+            {
+                {"key", item},
+            };
+            Analytics.CustomEvent(name, data);
+        }
+
+        public void WatchCollectionRewardedAd(string item)
+        {
+            const string name = "watchCollectionAds";
+            var data = new Dictionary<string, object>
+            {
+                {"key", item},
+            };
+            Analytics.CustomEvent(name, data);
+        }
+
         public void WatchRouletteRewardedAd()
         {
             Analytics.CustomEvent("watchRouletteAds");

@@ -1,0 +1,57 @@
+using System;
+using Assets.game.logic.account;
+using Assets.game.model.knife;
+using Assets.game.model.level;
+using DraneTro.Async;
+using DraneTro.Unity;
+
+namespace Assets.game.commands
+{
+    // Makes an owned knife the one played with.
+    public class ActivateKnifeCommand : ICommand
+    {
+        private readonly IAccount m_account = Locator.Resolve<IAccount>();
+        private readonly string m_key;
+
+        public ActivateKnifeCommand(KnifeDef def) : this(def.key) { }
+
+        public ActivateKnifeCommand(string knifeKey)
+        {
+            m_key = knifeKey;
+        }
+
+        public Future Execute()
+        {
+            return Future.Sync(() =>
+            {
+                if(!m_account.HasKnife(m_key))
+                    throw new InvalidOperationException("Knife not owned " + m_key);
+                m_account.SetActiveKnife(m_key);
+            });
+        }
+    }
+
+    // Makes an owned level the background of the menu and the game.
+    public class ActivateLevelCommand : ICommand
+    {
+        private readonly IAccount m_account = Locator.Resolve<IAccount>();
+        private readonly string m_key;
+
+        public ActivateLevelCommand(LevelDef def) : this(def.key) { }
+
+        public ActivateLevelCommand(string levelKey)
+        {
+            m_key = levelKey;
+        }
+
+        public Future Execute()
+        {
+            return Future.Sync(() =>
+            {
+                if(!m_account.HasLevel(m_key))
+                    throw new InvalidOperationException("Level not owned " + m_key);
+                m_account.SetActiveLevel(m_key);
+            });
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.game.model.store
+{
+    public class StoreItemDef
+    {
+        public string key;
+        public int amount;
+    }
+}

@@ -1,0 +1,4 @@
+namespace Assets.game.views.authors {
+    public interface IAuthorsViewModel {
+    }
+}
