@@ -177,6 +177,7 @@ public class AppTests {
     [Fact]
     public void SettingsLanguageRelabelsAndStaysAfterRestart() {
         using(var d = AppDriver.Returning()) {
+            var menu = d.top;
             d.Click("m_settingsButton");
             Assert.Equal("LANG_EN".Localize(), d.View<SettingsView>().m_lang.text);
             d.Click("m_langButton");
@@ -185,6 +186,8 @@ public class AppTests {
             Assert.Contains("SETTINGS_ON".Localize(), d.Screen());
             d.Back();
             Assert.IsType<MainMenuScene>(d.top);
+            Assert.Contains(new QuestHelper().GetQuestLocalizedDescription(), d.Screen());
+            Assert.NotSame(menu, d.top);
             d.Start();
             Assert.Equal("ru", Localization.currentLocale);
         }

@@ -20,6 +20,7 @@ public class Object {
 	public override int GetHashCode() => base.GetHashCode();
 	public static void Destroy(Object o) => Headless.Destroy(o);
 	public static void DontDestroyOnLoad(Object o) { }
+	public static T[] FindObjectsOfType<T>() where T : Object => Headless.All<T>().ToArray();
 	public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
 	public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 	public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object {

@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine: prefabs read from text files, and Instantiate's deep copy.
 // A .prefab file: line 1 the root component's full type name; `fieldName count` sizes array fields of that name at
-// any depth; a lone type name adds that component to the root. Null public or [SerializeField] GameObject/component
-// fields get a new child named after the field (array elements `fieldName0`, `fieldName1`...) holding a component of
-// the field's type, filled likewise; a field typed as an enclosing component gets that component.
+// any depth; `fieldName parentField` moves that field's object under the other's; a lone type name adds that component
+// to the root. Null public or [SerializeField] GameObject/component fields get a new child named after the field (array
+// elements `fieldName0`, `fieldName1`...) holding a component of the field's type, filled likewise; a field typed as an
+// enclosing component gets that component.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,10 +17,18 @@ namespace UnityEngine;
 internal static class Prefabs {
 	internal static GameObject Build(string file, string path) {
 		var lines = File.ReadAllLines(file).Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(l => l.Length > 0).ToArray();
-		var counts = lines.Skip(1).Where(l => l.Length == 2).ToDictionary(l => l[0], l => int.Parse(l[1]));
+		var pairs = lines.Skip(1).Where(l => l.Length == 2).ToLookup(l => int.TryParse(l[1], out _));
+		var counts = pairs[true].ToDictionary(l => l[0], l => int.Parse(l[1]));
 		var go = Template(Path.GetFileName(path));
 		foreach(var l in lines.Where((l, i) => i == 0 || l.Length == 1)) Fill(go.AddComponent(FindType(l[0])), counts, new List<Component>());
+		Transform Get(string name) => Named(go.transform, name) ?? throw new ArgumentException(file + ": no child " + name);
+		foreach(var l in pairs[false]) Get(l[0]).SetParent(Get(l[1]), false);
 		return go;
+	}
+
+	static Transform Named(Transform t, string name) {
+		foreach(Transform c in t) if((c.name == name ? c : Named(c, name)) is Transform r) return r;
+		return null;
 	}
 
 	// Templates are kept out of the scene: no Awake, Update or Reset.

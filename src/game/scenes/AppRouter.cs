@@ -31,8 +31,8 @@ namespace Assets.game.scenes {
         private class Entry {
             public AppSceneBase scene;
             public Completer dropped;
-            public bool overlay;
             public bool paused;
+            public string locale = Localization.currentLocale;
         }
 
         private readonly App m_app;
@@ -53,7 +53,7 @@ namespace Assets.game.scenes {
         }
 
         private Future Open(AppSceneBase scene, bool overlay = false) {
-            var entry = new Entry { scene = scene, dropped = new Completer(), overlay = overlay };
+            var entry = new Entry { scene = scene, dropped = new Completer() };
             // The same screen opened over itself is rebuilt in its place.
             if(!overlay && m_stack.Count > 0 && top.GetType() == scene.GetType()) {
                 Remove(m_stack.Count - 1);
@@ -84,8 +84,14 @@ namespace Assets.game.scenes {
             if(m_stack.Count == 0) {
                 OpenMainMenu();
             } else if(index == m_stack.Count && m_stack[index - 1].paused) {
-                m_stack[index - 1].paused = false;
-                m_stack[index - 1].scene.Resume();
+                var below = m_stack[index - 1];
+                // The menu comes back rebuilt when the language changed meanwhile.
+                if(below.scene is MainMenuScene && below.locale != Localization.currentLocale) {
+                    OpenMainMenu();
+                    return;
+                }
+                below.paused = false;
+                below.scene.Resume();
             }
         }
 

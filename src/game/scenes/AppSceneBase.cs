@@ -128,7 +128,7 @@ namespace Assets.game.scenes {
                 Debug.LogException(e);
                 future = Future.Value();
             }
-            future.WhenComplete(() => {
+            future.Catch((Exception e) => Debug.LogException(e)).WhenComplete(() => {
                 m_running = false;
                 Next();
             });

@@ -70,6 +70,7 @@ namespace Assets.game.scenes.game {
 
 			m_game.knife.throwing += () => m_flipsShown = 0;
 			m_game.knife.moved += OnKnifeMoved;
+			// ShowGameUI follows the hook, so the tutorial has counted this flip when it decides.
 			m_game.throwSuccess += info => {
 				OnKnifeThrowSuccess(info);
 				ShowGameUI();

@@ -153,7 +153,6 @@ namespace Assets.game.views.collection {
         private void Add<TView, TModel>(TView template, TModel item) where TView : UIView<TModel> where TModel : ICollectionItemViewModel {
             var view = Instantiate(template, template.transform.parent, false);
             view.name = item.key;
-            view.gameObject.SetActive(true);
             view.SetModel(item);
             m_items.Add(view);
         }

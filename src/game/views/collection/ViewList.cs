@@ -15,11 +15,9 @@ namespace Assets.game.views.collection {
             }
             for(int i = 0; i < views.Count; i++) {
                 if(i < models.Count) {
-                    views[i].gameObject.SetActive(true);
                     views[i].SetModel(models[i]);
                 } else {
                     views[i].ResetModel();
-                    views[i].gameObject.SetActive(false);
                 }
             }
         }

@@ -105,7 +105,6 @@ namespace Assets.game.views.mainMenu {
         public TMP_Text m_starterpackTimeLeft;
 
         [Header("Quest")]
-        public GameObject m_questRoot;
         public TMP_Text m_questTitle;
         public TMP_Text m_questText;
         public TMP_Text m_questNumber;
@@ -149,11 +148,12 @@ namespace Assets.game.views.mainMenu {
                 m_starterpackTimeLeft.text = model.starterpackTimeLeft.value;
             }
 
-            m_questRoot.SetActive(model.questCanClose.value);
             m_questTitle.text = model.questTitle.value;
             m_questText.text = model.questText.value;
             m_questNumber.text = model.questNumber.value;
             m_questSlider.value = model.questProgress.value;
+            // Skipping needs a quest in progress.
+            m_skipQuestButton.gameObject.SetActive(model.questCanClose.value);
         }
     }
 }

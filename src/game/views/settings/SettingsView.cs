@@ -44,7 +44,6 @@ namespace Assets.game.views.settings {
         public TMP_Text m_versionInfo;
 
         [Header("Quest")]
-        public GameObject m_questRoot;
         public TMP_Text m_questTitle;
         public TMP_Text m_questText;
         public TMP_Text m_questNumber;
@@ -70,11 +69,12 @@ namespace Assets.game.views.settings {
             m_social.text = model.social.value;
             m_vk.text = model.vk.value;
             m_versionInfo.text = model.versionInfo.value;
-            m_questRoot.SetActive(model.questCanClose.value);
             m_questTitle.text = model.questTitle.value;
             m_questText.text = model.questText.value;
             m_questNumber.text = model.questNumber.value;
             m_questSlider.value = model.questProgress.value;
+            // Skipping needs a quest in progress.
+            m_skipQuestButton.gameObject.SetActive(model.questCanClose.value);
         }
     }
 }

@@ -28,7 +28,6 @@ namespace Assets.game.views.storeGrab {
     /// </summary>
     public class StoreGrabView : UIAnimatedView<IStoreGrabModel> {
         public TMP_Text m_title;
-        public GameObject m_currencyRoot;
         public TMP_Text m_currencyAmount;
         public TMP_Text m_currencyIcon;
         public Image m_knifeIcon;
@@ -52,7 +51,9 @@ namespace Assets.game.views.storeGrab {
             m_knifeIcon.sprite = knife;
             m_levelPreview.gameObject.SetActive(level != null);
             m_levelPreview.sprite = level;
-            m_currencyRoot.SetActive(knife == null && level == null);
+            var currency = knife == null && level == null;
+            m_currencyAmount.gameObject.SetActive(currency);
+            m_currencyIcon.gameObject.SetActive(currency);
             m_currencyAmount.text = model.currencyAmount.value;
             m_currencyIcon.text = model.currencyIcon.value;
         }
