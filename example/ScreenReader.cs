@@ -32,10 +32,13 @@ public static class ScreenReader {
     }
 
     /// <summary>
-    /// Clicks the first active, interactable button of that name; false when there is none.
+    /// Clicks the first active, interactable button of that name; false when there is none. As a
+    /// popup does, the topmost UI view with buttons covers the UI views under it; the top bar stays.
     /// </summary>
     public static bool Click(string name) {
-        var button = Views().SelectMany(v => v.GetComponentsInChildren<Button>(false)).FirstOrDefault(b => b.gameObject.name == name && b.interactable);
+        var views = Views().ToList();
+        var top = views.FirstOrDefault(v => v.transform.parent == UIViews.root && v.GetComponentInChildren<Button>(false) != null);
+        var button = views.Where(v => v == top || v.transform.parent != UIViews.root).SelectMany(v => v.GetComponentsInChildren<Button>(false)).FirstOrDefault(b => b.gameObject.name == name && b.interactable);
         if(button == null) return false;
         button.onClick.Invoke();
         return true;

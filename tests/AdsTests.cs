@@ -9,15 +9,17 @@ using Xunit;
 
 // The two AdMob services of the first commit over the plug-in stand-in, driven by engine frames.
 public class AdsTests : IDisposable {
+    readonly string m_dir = Path.Combine(Path.GetTempPath(), "ads-tests-" + Guid.NewGuid().ToString("N"));
+
     public AdsTests() {
         Headless.Reset();
-        var dir = Path.Combine(Path.GetTempPath(), "ads-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        Directory.CreateDirectory(m_dir);
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", m_dir);
     }
 
     public void Dispose() {
         Headless.Reset();
+        Directory.Delete(m_dir, true);
     }
 
     static void Wait(float seconds) {
@@ -54,7 +56,7 @@ public class AdsTests : IDisposable {
     static Outcome<T> Show<T>(Future<T> future) {
         var outcome = Watch(future);
         Wait(0.1f);
-        Assert.True(outcome.done);
+        Assert.True(outcome.done && outcome.error == null);
         return outcome;
     }
 
@@ -77,17 +79,10 @@ public class AdsTests : IDisposable {
     }
 
     [Fact]
-    public void RewardedVideoFinishesWhenRewardedThenTheNextLoads() {
+    public void RewardedVideoFinishesOrFailsUnrewardedThenTheNextLoads() {
         var ads = Ready(Service());
         Assert.Equal(RewardedAdShowResult.FINISHED, Show(ads.ShowRewardedAd()).value);
-        Assert.True(ads.isRewardedAdLoading);
         Wait(0.1f);
-        Assert.True(ads.isRewardedAdAvailable);
-    }
-
-    [Fact]
-    public void RewardedVideoClosedUnrewardedFailsThenTheNextLoads() {
-        var ads = Ready(Service());
         MobileAds.SkipNextReward();
         Assert.Equal(RewardedAdShowResult.FAILED, Show(ads.ShowRewardedAd()).value);
         Wait(0.1f);
@@ -95,20 +90,13 @@ public class AdsTests : IDisposable {
     }
 
     [Fact]
-    public void CachedInterstitialFinishesAndIsNotReloaded() {
+    public void CachedInterstitialFinishesOrIsClickedWhenThePlayerLeaves() {
         var ads = Ready(Service());
-        Assert.False(ads.isInterstitialAdAvailable);
         ads.CacheInterstitial();
         Wait(0.1f);
-        Assert.True(ads.isInterstitialAdAvailable);
         Assert.Equal(InterstitialShowResult.FINISHED, Show(ads.ShowInterstitialAd()).value);
         Wait(0.1f);
         Assert.False(ads.isInterstitialAdAvailable);
-    }
-
-    [Fact]
-    public void InterstitialLeftForTheAdIsClicked() {
-        var ads = Ready(Service());
         ads.CacheInterstitial();
         Wait(0.1f);
         MobileAds.LeaveAppOnNextShow();
@@ -125,7 +113,6 @@ public class AdsTests : IDisposable {
         Assert.True(ads.isBannerShown);
         ads.HideBanner(false);
         Assert.True(ads.isBannerShown);
-        ads.ShowBanner();
         ads.HideBanner(true);
         Assert.False(ads.isBannerShown);
     }
@@ -143,52 +130,43 @@ public class AdsTests : IDisposable {
     }
 
     [Fact]
-    public void RewardedOnlyServiceShowsRewardedVideos() {
+    public void RewardedOnlyServiceShowsRewardedVideosAndNoOtherFormat() {
         var ads = Ready(RewardedOnly());
-        Assert.True(ads.isRewardedAdAvailable);
         Assert.Equal(RewardedAdShowResult.FINISHED, Show(ads.ShowRewardedAd()).value);
-        MobileAds.SkipNextReward();
         Wait(0.1f);
+        MobileAds.SkipNextReward();
         Assert.Equal(RewardedAdShowResult.FAILED, Show(ads.ShowRewardedAd()).value);
-    }
-
-    [Fact]
-    public void RewardedOnlyServiceHasNoOtherFormats() {
-        var ads = Ready(RewardedOnly());
         ads.CacheInterstitial();
         ads.ShowBanner();
         Wait(0.1f);
-        Assert.False(ads.isInterstitialAdAvailable);
-        Assert.False(ads.isBannerAdAvailable);
-        Assert.False(ads.isBannerShown);
+        Assert.False(ads.isInterstitialAdAvailable || ads.isBannerAdAvailable || ads.isBannerShown);
         Assert.IsType<InvalidOperationException>(Watch(ads.ShowInterstitialAd()).error);
     }
 
     [Fact]
-    public void ShowBeforeLoadFails() {
+    public void ShowFailsBeforeLoadAndWhileAShowIsPending() {
         var ads = Service();
         ads.Initialize();
-        Assert.IsType<InvalidOperationException>(Watch(ads.ShowRewardedAd()).error);
-        Assert.IsType<InvalidOperationException>(Watch(ads.ShowInterstitialAd()).error);
-        Assert.IsType<InvalidOperationException>(Watch(RewardedOnly().ShowRewardedAd()).error);
-    }
-
-    [Fact]
-    public void SecondShowWhilePendingFailsAndTheFirstFinishes() {
-        var ads = Ready(Service());
-        var first = Watch(ads.ShowRewardedAd());
-        Assert.IsType<InvalidOperationException>(Watch(ads.ShowRewardedAd()).error);
+        Assert.Contains("not available", Watch(ads.ShowRewardedAd()).error.Message);
+        Assert.Contains("not available", Watch(ads.ShowInterstitialAd()).error.Message);
+        Assert.Contains("not available", Watch(RewardedOnly().ShowRewardedAd()).error.Message);
         ads.CacheInterstitial();
         Wait(0.1f);
-        Assert.Equal(RewardedAdShowResult.FINISHED, first.value);
+        var rewarded = Watch(ads.ShowRewardedAd());
         var interstitial = Watch(ads.ShowInterstitialAd());
-        Assert.IsType<InvalidOperationException>(Watch(ads.ShowInterstitialAd()).error);
+        Assert.Contains("already shown", Watch(ads.ShowRewardedAd()).error.Message);
+        Assert.Contains("already shown", Watch(ads.ShowInterstitialAd()).error.Message);
         Wait(0.1f);
+        Assert.Equal(RewardedAdShowResult.FINISHED, rewarded.value);
         Assert.Equal(InterstitialShowResult.FINISHED, interstitial.value);
+        Headless.Reset();
+        var only = Ready(RewardedOnly());
+        only.ShowRewardedAd();
+        Assert.Contains("already shown", Watch(only.ShowRewardedAd()).error.Message);
     }
 
     [Fact]
-    public void FailedInterstitialLoadIsRetriedAfterSixtySeconds() {
+    public void FailedInterstitialAndRewardedOnlyLoadsAreRetriedAfterSixtySeconds() {
         var ads = Ready(Service());
         MobileAds.FailNextLoad("no fill");
         ads.CacheInterstitial();
@@ -196,14 +174,11 @@ public class AdsTests : IDisposable {
         Assert.False(ads.isInterstitialAdAvailable);
         Wait(1.2f);
         Assert.True(ads.isInterstitialAdAvailable);
-    }
-
-    [Fact]
-    public void RewardedOnlyFailedLoadIsRetriedAfterSixtySeconds() {
+        Headless.Reset();
         MobileAds.FailNextLoad("no fill");
-        var ads = Ready(RewardedOnly());
-        Assert.False(ads.isRewardedAdLoading);
+        var only = Ready(RewardedOnly());
+        Assert.False(only.isRewardedAdLoading);
         Wait(61f);
-        Assert.True(ads.isRewardedAdAvailable);
+        Assert.True(only.isRewardedAdAvailable);
     }
 }

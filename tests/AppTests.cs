@@ -44,6 +44,7 @@ public class AppTests {
             var screen = d.Screen();
             Assert.Contains("[MainMenuView]", screen);
             Assert.Contains("m_playButton", screen);
+            Assert.Contains("[BackgroundView]", screen);
             Assert.DoesNotContain("[LoaderView]", screen);
         }
     }
@@ -138,6 +139,7 @@ public class AppTests {
         using(var d = AppDriver.Returning()) {
             d.Back();
             Assert.Contains("EXITGAME_POPUP_TITLE".Localize(), d.Screen());
+            Assert.False(ScreenReader.Click("m_playButton"));
             d.Click("m_positioveButton");
             Assert.False(Headless.quitRequested);
             Assert.IsType<MainMenuScene>(d.top);
@@ -154,6 +156,7 @@ public class AppTests {
             d.Get<IStorage>().Set("weekBonusTime", DateTime.Now.AddDays(-1));
             d.Start();
             Assert.IsType<WeekBonusScene>(d.top);
+            Assert.Contains("m_day: Day 2\n  m_type: gold\n  m_amount: x100", d.Screen());
             d.Click("m_grabButton");
             Assert.Equal(100, d.Get<IAccount>().gold.value);
             Assert.IsType<MainMenuScene>(d.top);
@@ -285,7 +288,7 @@ public class AppTests {
             d.Wait(0.5f);
             d.Back();
             Assert.Contains("m_positiveText: " + "ALERT_OK".Localize(), d.Screen());
-            Assert.False(d.View<AlertBoxView>().m_negativeRoot.activeSelf);
+            Assert.DoesNotContain("m_negativeButton", d.Screen());
             d.Click("m_positioveButton");
             Assert.Equal(AlertButton.Positive, Result(fixedAlert, AlertButton.Cancel));
             Assert.DoesNotContain("[AlertBoxView]", d.Screen());

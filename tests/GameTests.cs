@@ -18,24 +18,32 @@ using UnityEngine;
 using Xunit;
 
 public class GameTests {
-    // Jobs through App. With the config's swipe settings a swipe of dy pixels over one frame
-    // throws with force dy / 33.3; a pepper knife turns 27 degrees per unit of force.
+    // Jobs through App. A swipe of dy pixels over one frame throws with force dy / 33.3 times
+    // height_multiplier (Swipe divides dy by it); a pepper knife turns 27 degrees per unit of force.
     const float FRAME = 1 / 30f;
 
     static void Swipe(AppDriver d, float dy) {
         Headless.PointerDown(540, 300);
         Headless.Frame(FRAME);
-        Headless.PointerUp(540, 300 + dy);
+        Headless.PointerUp(540, 300 + dy / d.Get<IConfig>().GetNode("throw").GetFloat("height_multiplier", 1));
         d.Wait(2);
     }
 
-    // A returning player whose next play opens GameScene with this knife and these throw settings.
-    static AppDriver Play(string knife, string flipMode = "swipe", float heightMultiplier = 1) {
+    static string Output(System.Action run) {
+        var console = System.Console.Out;
+        var output = new System.IO.StringWriter();
+        System.Console.SetOut(output);
+        try { run(); } finally { System.Console.SetOut(console); }
+        return output.ToString();
+    }
+
+    // A returning player whose next play opens GameScene with this knife and flip mode.
+    static AppDriver Play(string knife, string flipMode = "swipe") {
         var d = AppDriver.Returning();
         d.Get<Tutorial>().Get(Defines.Tutorial.GameSpeed).Complete();
         d.Get<IAccount>().AddKnife(knife);
         d.Get<IAccount>().SetActiveKnife(knife);
-        DraneTro.Unity.Locator.Register<IConfig>(new ThrowConfig(d.Get<IConfig>(), flipMode, heightMultiplier));
+        DraneTro.Unity.Locator.Register<IConfig>(new ThrowConfig(d.Get<IConfig>(), flipMode));
         d.Click("m_playButton");
         Assert.IsType<GameScene>(d.top);
         return d;
@@ -45,14 +53,14 @@ public class GameTests {
         return ScreenReader.Views().Select(v => v.GetComponent<GameView>()).First(v => v != null);
     }
 
+    // The shipped throw settings with another flip mode.
     sealed class ThrowConfig : IConfig {
         readonly IConfig m_config;
         readonly RawNode m_throw;
-        public ThrowConfig(IConfig config, string flipMode, float heightMultiplier) {
+        public ThrowConfig(IConfig config, string flipMode) {
             m_config = config;
             var node = config.GetNode("throw").ToObject<JObject>();
             node["knife_flip_mode"] = flipMode;
-            node["height_multiplier"] = heightMultiplier;
             m_throw = new RawNode(node);
         }
         public string build { get { return m_config.build; } }
@@ -65,7 +73,11 @@ public class GameTests {
     public void FirstRunPlaysTheGameTutorialToTheMainMenu() {
         using(var d = new AppDriver()) {
             Assert.IsType<TutorialGameScene>(d.top);
-            Assert.Contains("m_text: Swipe up", d.Screen());
+            var screen = d.Screen();
+            Assert.Contains("m_text: Swipe up", screen);
+            // The quest panel waits for the tutorial's end; knife00 has no skill.
+            Assert.DoesNotContain("m_quest", screen);
+            Assert.DoesNotContain("m_skillButton", screen);
             Swipe(d, 340);
             Assert.Contains("m_text: Swipe faster", d.Screen());
             Swipe(d, 444);
@@ -89,7 +101,7 @@ public class GameTests {
             Swipe(d, 444);
             Swipe(d, 900);
             Assert.Contains("m_scoreText: 3", d.Screen());
-            Swipe(d, 340);
+            Assert.Contains("[analytics] gameOver {flips=3}", Output(() => Swipe(d, 340)));
             var screen = d.Screen();
             Assert.Contains("[GameResultView]\n  m_scoreText: 3\n  m_bestText: 3\n  m_goldText: 4\n", screen.Replace("\r", ""));
             Assert.Equal(4, d.Get<IAccount>().gold.value);
@@ -104,27 +116,33 @@ public class GameTests {
         }
     }
     [Fact]
-    public void TapModeThrowsOnReleaseAfterAHold() {
-        using(var d = Play("knife00", "tap")) {
+    public void TapTutorialThrowsOnReleaseAfterAHold() {
+        using(var d = new AppDriver()) {
+            // A first run with the tap flip mode: the game tutorial reopens with the tap module.
+            DraneTro.Unity.Locator.Register<IConfig>(new ThrowConfig(d.Get<IConfig>(), "tap"));
+            d.app.router.OpenPlayground();
+            d.Wait(0.5f);
+            Assert.Contains("m_text: Press and hold", d.Screen());
             Assert.True(View().m_forceBarRoot.activeSelf);
-            // Released within tapTime: no throw.
             Headless.PointerDown(540, 300);
-            Headless.Frame(FRAME);
+            d.Wait(2 * FRAME);
+            Assert.Contains("m_text: Release to flip", d.Screen());
+            // Released within tapTime: no throw.
             Headless.PointerUp(540, 300);
-            d.Wait(2);
-            Assert.DoesNotContain("[GameResultView]", d.Screen());
+            d.Wait(1);
+            Assert.Contains("m_text: Press and hold", d.Screen());
             // Held five frames: force01 1/6 of the way from min to max force, one flip.
             Headless.PointerDown(540, 300);
             d.Wait(6 * FRAME);
             Headless.PointerUp(540, 300);
             d.Wait(2);
-            Assert.Contains("m_scoreText: 1", d.Screen());
+            Assert.Contains("m_text: Each flip gives gold", d.Screen());
         }
     }
 
     [Fact]
     public void SlingModeDrawsThePointerWhileDragging() {
-        using(var d = Play("knife00", "sling", 4)) {
+        using(var d = Play("knife00", "sling")) {
             var pointer = View().m_pointerView;
             Assert.False(pointer.m_root.gameObject.activeSelf);
             Headless.PointerDown(540, 300);
@@ -148,8 +166,7 @@ public class GameTests {
             d.Click("m_speedsButton");
             Assert.True(view.m_speedViews[1].m_button.gameObject.activeSelf);
             Assert.False(view.m_speedViews[2].m_button.gameObject.activeSelf);
-            view.m_speedViews[1].m_button.onClick.Invoke();
-            d.Wait(0.5f);
+            Assert.Contains("[analytics] speedChange {speed=NitroKnife}", Output(() => d.Click("m_speedViews1")));
             Assert.True(view.m_speedViews[1].m_selected.activeSelf);
             Assert.False(view.m_speedViews[0].m_selected.activeSelf);
             // The swipe that gives one flip at pepper speed gives two at nitro speed.
@@ -165,18 +182,18 @@ public class GameTests {
             d.Get<IAccount>().SetActiveKnife("knife01");
             d.Click("m_playButton");
             Assert.IsType<TutorialSpeedGameScene>(d.top);
-            var view = View();
             // Input waits while the mask is open.
             Swipe(d, 444);
             Assert.DoesNotContain("m_scoreText: 1", d.Screen());
             for(int i = 0; i < 2; i++) {
-                Assert.Contains("[TutorialMaskCollectionView]", d.Screen());
-                view.m_speedViews[i].m_button.onClick.Invoke();
-                d.Wait(1);
+                Assert.Contains("m_hint: Choose speed " + (i + 1), d.Screen());
+                d.Click("m_speedViews" + i);
+                Swipe(d, 444);
                 Swipe(d, 340);
             }
             Assert.True(d.Get<Tutorial>().Get(Defines.Tutorial.GameSpeed).completed);
-            Assert.Contains("[GameResultView]", d.Screen());
+            // The results count the last mode's round only: two perfect nitro flips.
+            Assert.Contains("[GameResultView]\n  m_scoreText: 2\n  m_bestText: 2\n  m_goldText: 3\n", d.Screen().Replace("\r", ""));
         }
     }
 

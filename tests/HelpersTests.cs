@@ -23,8 +23,7 @@ public class HelpersTests : IDisposable
 
     public void Dispose()
     {
-        Headless.Reset();
-        Locator.Clear();
+        Stop();
     }
 
     [Fact]

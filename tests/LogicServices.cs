@@ -32,14 +32,23 @@ using UnityEngine;
 // Registers the logic services in Locator the way App.Awake does, for tests without the UI.
 static class LogicServices
 {
+    static string s_dir;
+
     // A fresh world with its own data folder, then the services.
     public static void Start()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "logic-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        s_dir = Path.Combine(Path.GetTempPath(), "logic-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(s_dir);
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", s_dir);
         Headless.Reset();
         Register();
+    }
+
+    public static void Stop()
+    {
+        Headless.Reset();
+        Locator.Clear();
+        Directory.Delete(s_dir, true);
     }
 
     // Also used to restart on the same data folder.

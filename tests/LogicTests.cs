@@ -19,6 +19,7 @@ using Assets.game.model.shared.price;
 using Assets.game.scenes;
 using Assets.game.scenes.commands;
 using Assets.game.scenes.knifeDetails;
+using DraneTro.Ads;
 using DraneTro.Async;
 using DraneTro.Config;
 using DraneTro.Purchasing;
@@ -44,8 +45,7 @@ public class LogicTests : IDisposable
 
     public void Dispose()
     {
-        Headless.Reset();
-        Locator.Clear();
+        Stop();
     }
 
     [Fact]
@@ -65,7 +65,7 @@ public class LogicTests : IDisposable
         bonus.GrantFirst();
         Assert.True(bonus.hasBonus.value);
         Assert.Null(Error(new GrabAdsTimeBonusAwardCommand().Execute()));
-        // First award: max(100, 100 fee x 1).
+        // First award: max(50, 100 fee x 1).
         Assert.Equal(100, m_account.gold.value);
         Assert.False(bonus.hasBonus.value);
         Assert.InRange(bonus.timeLeft.value.TotalMinutes, 239.9, 240);
@@ -74,9 +74,11 @@ public class LogicTests : IDisposable
     }
 
     [Fact]
-    public void DailyBonusDefaultAwardHasItsMinimum()
+    public void FirstBonusSurvivesARestartAndDefaultAwardHasItsMinimum()
     {
         Get<DailyBonus>().GrantFirst();
+        Register();
+        Assert.True(Get<DailyBonus>().hasBonus.value);
         new GrabAdsTimeBonusAwardCommand().Execute();
         Get<IStorage>().Set("dbl", DateTime.Now.AddHours(-5));
         Register();
@@ -103,32 +105,22 @@ public class LogicTests : IDisposable
     }
 
     [Fact]
-    public void UnrewardedOrMissingVideoCountsNothing()
+    public void UnpaidPurchaseGrantsNothingAndPaidOneGrantsAndEndsTheBanner()
     {
-        var price = new PriceDef { type = PriceType.Ads, amount = 1 };
-        var awards = new[] { AwardDef.NewKnifeAward("knife01") };
-        Assert.Equal(BuyItemCommandResult.Cancelled, Value(new BuyItemCommand("knife01", price, awards).Execute()));
         LoadAds();
-        MobileAds.SkipNextReward();
-        var buy = new BuyItemCommand("knife01", price, awards).Execute();
-        Wait(0.5f);
-        Assert.Equal(BuyItemCommandResult.Cancelled, Value(buy));
-        Assert.False(m_account.HasKnife("knife01"));
-        Assert.Equal(1, Get<Assets.game.logic.adsStore.AdsStore>().Left("knife01", 1));
-    }
-
-    [Fact]
-    public void UnpaidPurchaseGrantsNothingAndPaidOneGrants()
-    {
         var awards = new[] { AwardDef.NewTicketAward(5), AwardDef.NewKnifeAward("knife06") };
         Assert.Equal(BuyItemCommandResult.Failed, Value(new BuyItemCommand("starterpack01", PriceDef.NewReal(), awards).Execute()));
         Assert.Equal(0, m_account.tickets.value);
         Assert.False(m_account.HasKnife("knife06"));
+        Get<Ads>().CheckBanner();
+        Assert.True(Get<IAdsService>().isBannerShown);
 
         ((StoreStandIn)Get<IStore>()).MarkPaid("starterpack01");
         Assert.Equal(BuyItemCommandResult.Success, Value(new BuyItemCommand("starterpack01", PriceDef.NewReal(), awards).Execute()));
         Assert.Equal(5, m_account.tickets.value);
         Assert.True(m_account.HasKnife("knife06"));
+        Get<Ads>().CheckBanner();
+        Assert.False(Get<IAdsService>().isBannerShown);
     }
 
     [Fact]
@@ -212,6 +204,7 @@ public class LogicTests : IDisposable
     public void SpinWithoutTheFeeFails()
     {
         m_account.AddGold(99);
+        Assert.False(m_account.CanSpin());
         bool feeTaken = false;
         var spin = new SpinRouletteCommand(SpinType.Gold) { onFeeTaked = () => Future.Sync(() => feeTaken = true) };
         Assert.IsType<InvalidOperationException>(Error(spin.Execute()));
@@ -219,6 +212,7 @@ public class LogicTests : IDisposable
         Assert.False(feeTaken);
         Assert.Equal(99, m_account.gold.value);
         m_account.AddTickets(1);
+        Assert.True(m_account.CanSpin());
         Assert.Null(Error(new SpinRouletteCommand(SpinType.Ticket).Execute()));
         Assert.True(m_account.gold.value >= 99);
     }
@@ -325,7 +319,7 @@ public class LogicTests : IDisposable
     }
 
     [Fact]
-    public void RouletteVideoFailsUnlessFinished()
+    public void VideoFailsUnlessFinishedAndThenCountsNothing()
     {
         var ads = Get<Ads>();
         Assert.False(ads.IsRouletteRewardedReady);
@@ -333,9 +327,11 @@ public class LogicTests : IDisposable
         LoadAds();
         Assert.True(ads.IsRouletteRewardedReady);
         MobileAds.SkipNextReward();
-        var show = ads.ShowRouletteRewarded();
+        var buy = new BuyItemCommand("knife01", new PriceDef { type = PriceType.Ads, amount = 1 }, new[] { AwardDef.NewKnifeAward("knife01") }).Execute();
         Wait(0.5f);
-        Assert.IsType<OperationCanceledException>(Error(show));
+        Assert.Equal(BuyItemCommandResult.Cancelled, Value(buy));
+        Assert.False(m_account.HasKnife("knife01"));
+        Assert.Equal(1, Get<Assets.game.logic.adsStore.AdsStore>().Left("knife01", 1));
     }
 
     // Records the router calls the commands make; each completes at once.

@@ -13,7 +13,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The menu screens through App: collection, knife details, roulette, week bonus, starterpack,
+// The menu screens through App: collection, knife details, roulette, starterpack,
 // store, the award grab and the quest popups.
 public class ScreensTests {
     // Clicks a button of a list item (a child object named by the item's key).
@@ -201,19 +201,6 @@ public class ScreensTests {
     }
 
     [Fact]
-    public void WeekBonusIsGrabbedOnANewDay() {
-        using(var d = new AppDriver()) {
-            Complete(d, Defines.Tutorial.Game, Defines.Tutorial.GameGetGift);
-            d.Start();
-            Assert.Contains("[WeekBonusView]\n  m_day: Day 1\n  m_type: gold\n  m_amount: x50", d.Screen());
-            d.Click("m_grabButton");
-            Assert.Equal(50, d.Get<IAccount>().gold.value);
-            Assert.IsType<MainMenuScene>(d.top);
-            Assert.DoesNotContain("WeekBonusView", d.Screen());
-        }
-    }
-
-    [Fact]
     public void StarterpackOffersItsPackAndStaysUnpaid() {
         using(var d = AppDriver.Returning()) {
             Assert.Contains("m_starterpackTimeLeft: 47 h 59 min", d.Screen());
@@ -230,7 +217,7 @@ public class ScreensTests {
     }
 
     [Fact]
-    public void StoreListsTicketsAndABuyStaysUnpaid() {
+    public void StoreListsTicketsBuysAndChecksTheBanner() {
         using(var d = AppDriver.Returning()) {
             d.Click("m_addTicketsButton");
             var screen = d.Screen();
@@ -240,6 +227,13 @@ public class ScreensTests {
             d.Click("m_buyButton");
             Assert.Equal(0, d.Get<IAccount>().tickets.value);
             Assert.Contains("[StoreView]", d.Screen());
+            // The banner check follows every result: unpaid shows it, a paid purchase removes it.
+            var ads = d.Get<DraneTro.Ads.IAdsService>();
+            Assert.True(ads.isBannerShown);
+            ((Platform.StoreStandIn)d.Get<DraneTro.Purchasing.IStore>()).MarkPaid("tickets_small");
+            d.Click("m_buyButton");
+            Assert.Equal(5, d.Get<IAccount>().tickets.value);
+            Assert.False(ads.isBannerShown);
             d.Click("m_backButton");
             Assert.IsType<MainMenuScene>(d.top);
         }

@@ -69,16 +69,17 @@ public abstract class AdBase {
 		});
 	}
 	public bool IsLoaded() => m_loaded;
-	// Opening, the format's own events, leaving (after LeaveAppOnNextShow), closing.
+	// Opening, the format's own events, leaving (after LeaveAppOnNextShow), closing; the ad stays loaded until it closes.
 	protected void Play(Action middle) {
 		Console.WriteLine("[ads] " + GetType().Name + " Show");
 		if(!m_loaded) return;
 		var leave = MobileAds.s_leaveApp;
-		m_loaded = MobileAds.s_leaveApp = false;
+		MobileAds.s_leaveApp = false;
 		MobileAds.Later(() => {
 			Raise("OnAdOpening", OnAdOpening, EventArgs.Empty);
 			middle?.Invoke();
 			if(leave) Raise("OnAdLeavingApplication", OnAdLeavingApplication, EventArgs.Empty);
+			m_loaded = false;
 			Raise("OnAdClosed", OnAdClosed, EventArgs.Empty);
 		});
 	}

@@ -186,19 +186,11 @@ namespace DraneTro.Async {
 		}
 
 		/// <summary>
-		/// Parameterless steps on a valued future pass the value on, and a returned future is
-		/// awaited (declared here so C# does not bind such lambdas to Then(Action) alone).
+		/// A parameterless step on a valued future passes the value on. C# binds every
+		/// parameterless lambda here, so a returned future is not awaited.
 		/// </summary>
 		public new Future<T> Then(Action action) {
 			return Step(new Future<T>(), () => { action(); return this; });
-		}
-
-		public new Future<T> Then(Func<Future> action) {
-			return Step(new Future<T>(), () => action().Step(new Future<T>(), () => this));
-		}
-
-		public new Future<U> Then<U>(Func<Future<U>> action) {
-			return Step(new Future<U>(), action);
 		}
 	}
 

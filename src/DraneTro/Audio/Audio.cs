@@ -22,9 +22,7 @@ namespace DraneTro.Audio {
 		}
 
 		public static void SetGroupMuted(string group, bool muted) {
-			var storage = Locator.Resolve<IStorage>(LOCAL_STORAGE);
-			storage.Set("audio_muted_" + group, muted);
-			storage.Save();
+			Locator.Resolve<IStorage>(LOCAL_STORAGE).Set("audio_muted_" + group, muted);
 			if(groupMutedChanged != null) {
 				groupMutedChanged(group, muted);
 			}

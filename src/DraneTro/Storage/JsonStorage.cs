@@ -11,7 +11,6 @@ namespace DraneTro.Storage {
 	public interface IStorage {
 		T Get<T>(string key, T defaultValue);
 		void Set<T>(string key, T value);
-		bool HasKey(string key);
 		void DeleteAll();
 		void Save();
 	}
@@ -39,10 +38,6 @@ namespace DraneTro.Storage {
 			Save();
 		}
 
-		public bool HasKey(string key) {
-			return m_values.ContainsKey(key);
-		}
-
 		public void DeleteAll() {
 			m_values.Clear();
 		}
@@ -54,7 +49,7 @@ namespace DraneTro.Storage {
 
 	/// <summary>
 	/// Atoms backed by a storage key: the default when nothing is stored, and setting value
-	/// stores and saves it.
+	/// stores it.
 	/// </summary>
 	public static class AtomStorage {
 		public static Atom<bool> BoolValue(IStorage storage, string key, bool defaultValue) {
@@ -79,10 +74,7 @@ namespace DraneTro.Storage {
 
 		private static Atom<T> Value<T>(IStorage storage, string key, T defaultValue) {
 			var atom = Atom.New(_ => storage.Get(key, defaultValue), false);
-			atom.m_onSet = value => {
-				storage.Set(key, value);
-				storage.Save();
-			};
+			atom.m_onSet = value => storage.Set(key, value);
 			return atom;
 		}
 	}

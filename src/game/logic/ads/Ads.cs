@@ -1,5 +1,4 @@
 using System;
-using Assets.game.logic.analytics;
 using DraneTro.Ads;
 using DraneTro.Async;
 using DraneTro.Storage;
@@ -10,7 +9,6 @@ namespace Assets.game.logic.ads
     public class Ads
     {
         private readonly IAdsService m_ads = Locator.Resolve<IAdsService>();
-        private readonly IAnalytics m_analytics = Locator.Resolve<IAnalytics>();
         // Set by any real-money purchase: the banner is not shown again.
         private readonly Atom<bool> m_noBanner = AtomStorage.BoolValue(Locator.Resolve<IStorage>(), "noBanner", false);
 
@@ -31,19 +29,6 @@ namespace Assets.game.logic.ads
             return m_ads.ShowRewardedAd().Then(result => result == RewardedAdShowResult.FINISHED
                 ? Future.Value()
                 : Future.Error(new OperationCanceledException("Rewarded ad not finished")));
-        }
-
-        /// <summary>
-        /// Shows a loaded interstitial, else asks for one to be loaded for the next call.
-        /// </summary>
-        public Future ShowInterstitial()
-        {
-            if(!m_ads.isInterstitialAdAvailable)
-            {
-                m_ads.CacheInterstitial();
-                return Future.Value();
-            }
-            return m_ads.ShowInterstitialAd().Then(result => m_analytics.WatchInterstitialAd());
         }
 
         public void DisableBanner()

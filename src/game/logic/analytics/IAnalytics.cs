@@ -21,7 +21,6 @@ namespace Assets.game.logic.analytics
         void WatchCollectionRewardedAd(string knifeKey);
         void WatchRouletteRewardedAd();
         void WatchGameRewardedAd(int gold);
-        void WatchInterstitialAd();
         void GrabDailyBonus();
         void GrabCollectionReward(string item);
         void SpinRouletteGold(int gold);

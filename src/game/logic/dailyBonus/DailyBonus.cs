@@ -29,7 +29,7 @@ namespace Assets.game.logic.dailyBonus
 
             // A missing stored value starts the countdown now, so a fresh install waits the full
             // interval unless GrantFirst runs.
-            if (m_lastTime.value == new DateTime())
+            if (m_storage.Get<DateTime?>("dbl", null) == null)
                 m_lastTime.value = DateTime.Now;
             
             hasBonus = Atom.Func(() => timeLeft.value == TimeSpan.Zero);

@@ -69,6 +69,7 @@ namespace Assets.game.scenes.game {
 			m_gameView.Show();
 
 			m_game.knife.throwing += () => m_flipsShown = 0;
+			m_game.knife.onReset += () => m_roundGold.value = 0;
 			m_game.knife.moved += OnKnifeMoved;
 			// ShowGameUI follows the hook, so the tutorial has counted this flip when it decides.
 			m_game.throwSuccess += info => {
@@ -131,7 +132,6 @@ namespace Assets.game.scenes.game {
 				gold = Atom.Func(() => m_roundGold.value.ToString()),
 				onReplayClick = () => {
 					m_resultView.Hide();
-					m_roundGold.value = 0;
 					m_game.Restart();
 					m_gameView.Show();
 				},

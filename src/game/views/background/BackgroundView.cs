@@ -19,6 +19,11 @@ namespace Assets.game.views.background {
         public GameObject m_ground;
         public GameObject m_shadow;
 
+        // The menu never calls Show, so the backdrop shows with its model.
+        protected override void OnSetModel() {
+            gameObject.SetActive(true);
+        }
+
         protected override void Render() {
             m_ground.SetActive(model.isGroundVisible.value);
             m_shadow.SetActive(model.isShadowVisible.value);

@@ -32,6 +32,8 @@ namespace Assets.game.views.game {
 
         protected override void Awake() {
             base.Awake();
+            // Named after its view (m_speedViews1 is speed 2), so each speed is clickable by name.
+            m_button.name = name;
             m_button.onClick.AddListener(() => model.OnClick());
         }
 

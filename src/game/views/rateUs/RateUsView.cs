@@ -32,7 +32,6 @@ namespace Assets.game.views.rateUs {
         protected override void Render() {
             var stars = model.stars.value;
             m_stars.text = stars.HasValue ? stars.Value + "/" + m_starButtons.Length : string.Empty;
-            m_rateButton.interactable = stars.HasValue;
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Assets.game.views.tutorialMask {
     public class TutorialMaskView : UIAnimatedView<TutorialMaskViewModel> {
         public TMP_Text m_hint;
         private Button m_target;
+        private UnityAction m_onClick;
 
         public void SetTargetBtn(Button button) {
             m_target = button;
@@ -45,11 +46,19 @@ namespace Assets.game.views.tutorialMask {
                 }
                 Hide().Then(() => done.Complete());
             };
-            target.onClick.AddListener(onClick);
+            target.onClick.AddListener(m_onClick = onClick);
             m_hint.text = ("TUTORIAL_" + name.ToUpper()).Localize();
             m_hint.transform.position = target.transform.position;
             Show();
             return done.future;
+        }
+
+        // A mask hidden otherwise (its scene dropped) lets go of the target, a pooled view's button.
+        private void OnDisable() {
+            if(m_onClick != null) {
+                m_target.onClick.RemoveListener(m_onClick);
+                m_onClick = null;
+            }
         }
     }
 
