@@ -221,6 +221,8 @@ public class AppTests {
             var view = d.View<SettingsView>();
             Assert.Equal("SETTINGS_DISCONNECTED".Localize(), view.m_social.text);
             d.Click("m_socialButton");
+            Assert.Equal("SETTINGS_CONNECTING".Localize(), view.m_social.text);
+            d.Wait(1);
             Assert.Equal("SETTINGS_DISCONNECTED".Localize(), view.m_social.text);
             var config = d.Get<IConfig>();
             Assert.Equal("v." + Application.version + " (" + config.build + "/" + config.version + ")", view.m_versionInfo.text);

@@ -1,35 +1,11 @@
 using System;
 using System.IO;
-using Assets.game;
-using Assets.game.logic.account;
-using Assets.game.logic.ads;
-using Assets.game.logic.adsStore;
-using Assets.game.logic.analytics;
-using Assets.game.logic.dailyBonus;
-using Assets.game.logic.knifeSetsRepo;
-using Assets.game.logic.knivesRepo;
-using Assets.game.logic.levelsRepo;
-using Assets.game.logic.quests;
-using Assets.game.logic.roulette;
-using Assets.game.logic.skinnerBox;
-using Assets.game.logic.starterpack;
-using Assets.game.logic.storeRepo;
-using Assets.game.logic.tutorial;
-using Assets.game.logic.weekBonus;
-using Assets.game.model.dailyBonus;
 using DraneTro.Ads;
-using DraneTro.Ads.AdMob;
 using DraneTro.Async;
-using DraneTro.Config;
-using DraneTro.Purchasing;
-using DraneTro.resources;
-using DraneTro.Social;
-using DraneTro.Storage;
 using DraneTro.Unity;
-using Platform;
 using UnityEngine;
 
-// Registers the logic services in Locator the way App.Awake does, for tests without the UI.
+// Registers the game's services through App, for tests without the UI.
 static class LogicServices
 {
     static string s_dir;
@@ -55,29 +31,7 @@ static class LogicServices
     public static void Register()
     {
         Locator.Clear();
-        Locator.Register<IStorage>(new JsonStorage("storage.json"));
-        Locator.Register<IStorage>(new JsonStorage("local.json"), Defines.ServiceNames.LocalStorage);
-        Locator.Register<IConfig>(new JsonConfig());
-        Locator.Register(new ResourcesService());
-        Locator.Register<IAnalytics>(new Assets.game.logic.analytics.UnityAnalytics.UnityAnalytics());
-        Locator.Register<IStore>(new StoreStandIn());
-        Locator.Register<ISocialManager>(new SocialStandIn());
-        var ads = Locator.Resolve<IConfig>().GetNode("ads");
-        Locator.Register<IAdsService>(new AdMobAdsService(ads.GetString("appId", null), ads.ToObject<AdMobAdUnitIDs>(), true));
-        Locator.Register(new KnivesRepo());
-        Locator.Register(new LevelsRepo());
-        Locator.Register(new KnifeSetsRepo());
-        Locator.Register(new StoreRepo());
-        Locator.Register<IAccount>(new Account());
-        Locator.Register(new Tutorial());
-        Locator.Register(new Quests());
-        Locator.Register(new WeekBonus());
-        Locator.Register(new Starterpack());
-        Locator.Register(new SkinnerBox(Defines.ServiceNames.RouletteSkinnerBox), Defines.ServiceNames.RouletteSkinnerBox);
-        Locator.Register(new AdsStore());
-        Locator.Register(new Ads());
-        Locator.Register(new Roulette());
-        Locator.Register(new DailyBonus(Locator.Resolve<IConfig>().GetNode("dailyBonus").ToObject<DailyBonusDef>()));
+        Assets.game.scenes.App.RegisterServices();
     }
 
     public static T Get<T>() { return Locator.Resolve<T>(); }

@@ -9,9 +9,10 @@ namespace Platform
     {
         public bool isAuthenticated { get { return false; } }
 
+        // The platform's sign-in takes a moment before it declines.
         public Future Login()
         {
-            return Future.Error(new OperationCanceledException("Sign-in declined"));
+            return Future.Delayed(1f).Then(() => Future.Error(new OperationCanceledException("Sign-in declined")));
         }
 
         public Future Logout()

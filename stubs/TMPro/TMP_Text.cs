@@ -5,5 +5,3 @@ public class TMP_Text : UnityEngine.UI.Graphic {
 	string m_text = "";
 	public virtual string text { get { return m_text; } set { m_text = value; } }
 }
-
-public class TextMeshProUGUI : TMP_Text { }

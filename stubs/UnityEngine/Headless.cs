@@ -107,7 +107,6 @@ public static class Headless {
 		}
 		if(o is Behaviour b) {
 			if(b.m_onEnabled) Call(b, "OnDisable");
-			if(b.m_awoken) Call(b, "OnDestroy");
 			b.m_onEnabled = false;
 			s_coroutines.ForEach(co => co.m_done |= co.m_owner == b);
 		}

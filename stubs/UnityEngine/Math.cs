@@ -76,7 +76,7 @@ public struct Color {
 	}
 }
 
-public enum Space { World, Self }
+public enum Space { Self }
 
 public static class Mathf {
 	public const float PI = (float)Math.PI;
@@ -104,15 +104,12 @@ public static class Random {
 [Serializable]
 public struct Keyframe {
 	public float time, value;
-	public Keyframe(float time, float value) { this.time = time; this.value = value; }
 }
 
 // JSON form {"keys":[{"time":0,"value":0},...]}; linear between keys, 0 without keys.
 [Serializable]
 public class AnimationCurve {
 	public Keyframe[] keys = new Keyframe[0];
-	public AnimationCurve() { }
-	public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 	public float Evaluate(float t) {
 		if(keys.Length == 0) return 0;
 		int i = Array.FindIndex(keys, k => t <= k.time);

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine.Events {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
 
 	[Serializable]
 	public class UnityEvent {
@@ -17,9 +16,7 @@ namespace UnityEngine.Events {
 
 	[Serializable]
 	public abstract class UnityEvent<T0> {
-		[NonSerialized] readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
-		public void AddListener(UnityAction<T0> call) => m_calls.Add(call);
-		public void Invoke(T0 arg0) { foreach(var c in m_calls.ToArray()) c(arg0); }
+		public void Invoke(T0 arg0) { }
 	}
 }
 

@@ -15,14 +15,10 @@ public class Object {
 		return an || bn ? an && bn : ReferenceEquals(a, b);
 	}
 	public static bool operator !=(Object a, Object b) => !(a == b);
-	public static implicit operator bool(Object o) => o != null;
 	public override bool Equals(object o) => ReferenceEquals(this, o);
 	public override int GetHashCode() => base.GetHashCode();
 	public static void Destroy(Object o) => Headless.Destroy(o);
 	public static void DontDestroyOnLoad(Object o) { }
-	public static T[] FindObjectsOfType<T>() where T : Object => Headless.All<T>().ToArray();
-	public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-	public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 	public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object {
 		if(original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 		return (T)Prefabs.Clone(original, parent, instantiateInWorldSpace);
@@ -33,7 +29,6 @@ public sealed class GameObject : Object {
 	internal readonly List<Component> m_components = new List<Component>();
 	internal bool m_active = true, m_template;
 	public Transform transform { get; }
-	public GameObject() : this("New Game Object") { }
 	// Every object gets a RectTransform.
 	public GameObject(string name) {
 		this.name = name;
@@ -64,7 +59,6 @@ public sealed class GameObject : Object {
 		return c;
 	}
 	public T GetComponent<T>() => m_components.Find(c => c is T) is T t ? t : default(T);
-	public T[] GetComponents<T>() => Collect<T>(false, false).ToArray();
 	public T GetComponentInChildren<T>(bool includeInactive = false) {
 		var l = Collect<T>(true, includeInactive);
 		return l.Count > 0 ? l[0] : default(T);
@@ -85,9 +79,6 @@ public class Component : Object {
 	public Transform transform => m_gameObject.transform;
 	public override string name { get => m_gameObject.name; set => m_gameObject.name = value; }
 	public T GetComponent<T>() => m_gameObject.GetComponent<T>();
-	public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-	public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
-	public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
 }
 
 public class Transform : Component, IEnumerable {
@@ -118,7 +109,6 @@ public class Transform : Component, IEnumerable {
 		return Div(Quaternion.Inverse(localRotation) * (p - localPosition), localScale);
 	}
 	static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
-	public void SetParent(Transform p) => SetParent(p, true);
 	public void SetParent(Transform p, bool worldPositionStays) {
 		Vector3 pos = position, scale = lossyScale;
 		var rot = rotation;
@@ -133,7 +123,6 @@ public class Transform : Component, IEnumerable {
 		Headless.Sync(m_gameObject);
 	}
 	List<Transform> siblings => m_parent != null ? m_parent.m_children : null;
-	public int GetSiblingIndex() => siblings?.IndexOf(this) ?? Headless.s_roots.IndexOf(m_gameObject);
 	public void SetAsLastSibling() {
 		siblings?.Remove(this);
 		siblings?.Add(this);
@@ -174,7 +163,6 @@ public class MonoBehaviour : Behaviour {
 		c.Step();
 		return c;
 	}
-	public void StopCoroutine(Coroutine routine) { if(routine != null) routine.m_done = true; }
 }
 
 public class ScriptableObject : Object { }
@@ -228,7 +216,7 @@ public sealed class Coroutine : YieldInstruction {
 		m_owner = owner;
 		m_stack.Push(routine);
 	}
-	bool Waiting => m_wait is WaitForSeconds ? Time.time < m_until : m_wait is AsyncOperation op ? !op.isDone : m_wait is Coroutine c && !c.m_done;
+	bool Waiting => m_wait is WaitForSeconds ? Time.time < m_until : m_wait is AsyncOperation op && !op.isDone;
 	internal void Step() {
 		while(!m_done && m_stack.Count > 0 && !Waiting) {
 			m_wait = null;

@@ -10,9 +10,9 @@ public static class Physics2D {
 	}
 }
 
-public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-[Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4 }
-public enum ForceMode2D { Force, Impulse }
+public enum RigidbodyType2D { Dynamic, Kinematic }
+[Flags] public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezeRotation = 4 }
+public enum ForceMode2D { Impulse }
 
 public class Collider2D : Behaviour { }
 
@@ -21,10 +21,8 @@ public class PolygonCollider2D : Collider2D {
 	public Vector2[] points { get; set; } = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
 }
 
-// Mass and inertia 1; forces and torques apply on the next step.
+// Mass and inertia 1.
 public sealed class Rigidbody2D : Component {
-	Vector2 m_force;
-	float m_torque;
 	public RigidbodyType2D bodyType { get; set; }
 	public RigidbodyConstraints2D constraints { get; set; }
 	public bool simulated { get; set; } = true;
@@ -37,20 +35,17 @@ public sealed class Rigidbody2D : Component {
 	}
 	public Vector2 worldCenterOfMass => position;
 	bool moves => simulated && bodyType == RigidbodyType2D.Dynamic;
-	public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) {
-		if(moves && mode == ForceMode2D.Impulse) velocity += force; else if(moves) m_force += force;
+	public void AddForce(Vector2 force, ForceMode2D mode) {
+		if(moves) velocity += force;
 	}
-	public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force) {
-		if(moves && mode == ForceMode2D.Impulse) angularVelocity += torque * 180 / Mathf.PI; else if(moves) m_torque += torque;
+	public void AddTorque(float torque, ForceMode2D mode) {
+		if(moves) angularVelocity += torque * 180 / Mathf.PI;
 	}
 	internal void Step(float dt) {
 		if(!moves) return;
-		var v = velocity + (new Vector2(0, -9.81f) * gravityScale + m_force) * dt;
-		float w = angularVelocity + m_torque * 180 / Mathf.PI * dt;
-		m_force = Vector2.zero;
-		m_torque = 0;
+		var v = velocity + new Vector2(0, -9.81f) * gravityScale * dt;
+		float w = angularVelocity;
 		if((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0;
-		if((constraints & RigidbodyConstraints2D.FreezePositionY) != 0) v.y = 0;
 		if((constraints & RigidbodyConstraints2D.FreezeRotation) != 0) w = 0;
 		velocity = v;
 		angularVelocity = w;

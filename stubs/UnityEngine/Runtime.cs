@@ -12,24 +12,20 @@ public static class Time {
 	public static float time { get; private set; }
 	public static float unscaledTime { get; private set; }
 	public static int frameCount { get; private set; }
-	public static float timeScale { get; set; } = 1;
 	internal static void Advance(float dt) {
 		unscaledTime += unscaledDeltaTime = dt;
-		time += deltaTime = dt * timeScale;
+		time += deltaTime = dt;
 		frameCount++;
 	}
 	internal static void Reset() {
 		deltaTime = unscaledDeltaTime = time = unscaledTime = frameCount = 0;
-		timeScale = 1;
 	}
 }
 
 public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-public enum KeyCode { None = 0, Escape = 27 }
+public enum KeyCode { Escape = 27 }
 
 public struct Touch {
-	public int fingerId { get; set; }
-	public Vector2 position { get; set; }
 	public TouchPhase phase { get; set; }
 }
 
@@ -49,18 +45,16 @@ public static class Input {
 	public static Vector3 mousePosition => s_position;
 	public static bool GetMouseButtonDown(int button) => button == 0 && s_down;
 	public static bool GetMouseButtonUp(int button) => button == 0 && s_up;
-	public static bool GetMouseButton(int button) => button == 0 && s_held && !s_up;
 	public static bool GetKeyDown(KeyCode key) => key == KeyCode.Escape && s_escape;
 	public static int touchCount => s_held ? 1 : 0;
 	public static Touch GetTouch(int index) {
 		if(index >= touchCount) throw new ArgumentException("Index out of bounds.");
 		var phase = s_down ? TouchPhase.Began : s_up ? TouchPhase.Ended : s_moved ? TouchPhase.Moved : TouchPhase.Stationary;
-		return new Touch { fingerId = 0, position = s_position, phase = phase };
+		return new Touch { phase = phase };
 	}
 }
 
 public static class Screen {
-	public static int width => 1080;
 	public static int height => 1920;
 }
 
@@ -86,8 +80,6 @@ public static class Debug {
 	public static void Log(object message) => Print("log", message);
 	public static void LogWarning(object message) => Print("warning", message);
 	public static void LogError(object message) => Print("error", message);
-	public static void LogFormat(string format, params object[] args) => Print("log", string.Format(format, args));
-	public static void LogWarningFormat(string format, params object[] args) => Print("warning", string.Format(format, args));
 	public static void LogErrorFormat(string format, params object[] args) => Print("error", string.Format(format, args));
 	public static void LogException(Exception exception) => Print("exception", exception);
 }
@@ -105,9 +97,7 @@ public static class JsonUtility {
 	static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings {
 		ContractResolver = new Prefabs.FieldResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace
 	};
-	public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
 	public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, s_settings);
-	public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, s_settings);
 }
 
 // Files under <output>/Resources: .prefab (see Prefabs.cs), .json/.txt (TextAsset), .asset.json (ScriptableObject),
@@ -131,9 +121,8 @@ public static class Resources {
 		return so;
 	}
 	// Done on the next frame.
-	public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-	public static ResourceRequest LoadAsync(string path, Type type) {
-		var r = new ResourceRequest { asset = Load(path, type) };
+	public static ResourceRequest LoadAsync(string path) {
+		var r = new ResourceRequest { asset = Load(path, typeof(Object)) };
 		Headless.s_requests.Add(r);
 		return r;
 	}

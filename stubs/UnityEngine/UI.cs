@@ -10,9 +10,7 @@ public class Graphic : UIBehaviour {
 }
 
 public class Image : Graphic {
-	float m_fillAmount = 1;
 	public Sprite sprite { get; set; }
-	public float fillAmount { get => m_fillAmount; set => m_fillAmount = Mathf.Clamp01(value); }
 }
 
 public class Selectable : UIBehaviour {
@@ -26,6 +24,5 @@ public class Button : Selectable {
 }
 
 public class Slider : Selectable {
-	float m_value;
-	public float value { get => m_value; set => m_value = Mathf.Clamp01(value); }
+	public float value { get; set; }
 }

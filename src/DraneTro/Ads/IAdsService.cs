@@ -8,7 +8,6 @@ namespace DraneTro.Ads {
 		bool isRewardedAdLoading { get; }
 		bool isBannerAdAvailable { get; }
 		bool isBannerShown { get; }
-		bool isInitialized { get; }
 		Future Initialize();
 		void HideBanner(bool destroy);
 		void ShowBanner();

@@ -44,6 +44,8 @@ namespace Assets.game.scenes {
         private void Awake() {
             router = new AppRouter(this);
             RegisterServices();
+            Locator.Register<IAppContext>(new AppContext());
+            Locator.Register<IAppRouter>(router);
             UIViews.root = new GameObject("UI").transform;
             currencies = new CurrenciesModel(currency => router.OpenStore()) { onBackClick = () => router.Back() };
             UIViews.Resolve<CurrenciesView, ICurrenciesModel>("ui/Currencies", currencies, new GameObject("TopBar").transform).Show();
@@ -65,7 +67,10 @@ namespace Assets.game.scenes {
             }
         }
 
-        private void RegisterServices() {
+        /// <summary>
+        /// The game's services; the app context and the router follow in Awake.
+        /// </summary>
+        internal static void RegisterServices() {
             Locator.Register<IStorage>(new JsonStorage("storage.json"));
             Locator.Register<IStorage>(new JsonStorage("local.json"), Defines.ServiceNames.LocalStorage);
             Locator.Register<IConfig>(new JsonConfig());
@@ -89,8 +94,6 @@ namespace Assets.game.scenes {
             Locator.Register(new Ads());
             Locator.Register(new Roulette());
             Locator.Register(new DailyBonus(Locator.Resolve<IConfig>().GetNode("dailyBonus").ToObject<DailyBonusDef>()));
-            Locator.Register<IAppContext>(new AppContext());
-            Locator.Register<IAppRouter>(router);
         }
 
         /// <summary>

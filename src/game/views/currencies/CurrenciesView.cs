@@ -6,23 +6,13 @@ namespace Assets.game.views.currencies {
     public interface ICurrencyModel {
         IAtom<bool> visible { get; }
         IAtom<int> amount { get; }
-        IAtom<string> name { get; }
-        void FreezeAmount();
-        void UpdateAmount();
-        void SetVisible(bool visible);
         void OnAddClick();
     }
 
     public interface ICurrenciesModel {
         IAtom<bool> backVisible { get; }
-        IAtom<bool> badInternet { get; }
         ICurrencyModel goldModel { get; }
         ICurrencyModel ticketModel { get; }
-        void FreezeAmounts();
-        void UpdateAmounts();
-        void SetBackVisible(bool visible);
-        void SetTicketVisible(bool ticket);
-        void SetGoldVisible(bool gold);
         void OnBackClick();
     }
 

@@ -8,7 +8,6 @@ namespace Assets.game.views.mainMenu {
     public interface IMainMenuBonusViewModel {
         IAtom<bool> ready { get; }
         IAtom<string> timeLeft { get; }
-        Action onGrab { get; set; }
         void OnGrab();
     }
 

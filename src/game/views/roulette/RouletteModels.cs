@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace Assets.game.views.roulette {
     public interface IRouletteRollerItemModel {
-        Atom<AwardDef> reward { get; }
         IAtom<string> knifeRarity { get; }
         IAtom<string> amount { get; }
         IAtom<string> type { get; }
@@ -14,8 +13,6 @@ namespace Assets.game.views.roulette {
 
     public interface IRouletteRollerModel {
         event Action roll;
-        void SetReward(AwardDef reward);
-        void Roll();
         IRouletteRollerItemModel GetLastWinnedItem();
         IRouletteRollerItemModel GetRandomItem();
         void ReuseModel(IRouletteRollerItemModel model);
@@ -41,7 +38,6 @@ namespace Assets.game.views.roulette {
 
     public interface IRouletteModel {
         IAtom<bool> canGoldRoll { get; }
-        IAtom<bool> canTicketRoll { get; }
         IAtom<bool> canAdsRoll { get; }
         IAtom<bool> goldRollInteractable { get; }
         IAtom<bool> ticketRollInteractable { get; }

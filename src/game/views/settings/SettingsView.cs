@@ -11,7 +11,6 @@ namespace Assets.game.views.settings {
         IAtom<string> social { get; }
         IAtom<string> vk { get; }
         IAtom<string> versionInfo { get; }
-        Atom<int> quality { get; }
         IAtom<string> questTitle { get; }
         IAtom<string> questText { get; }
         IAtom<string> questNumber { get; }

@@ -11,7 +11,6 @@ namespace Assets.game.views.weekBonus {
         IAtom<IWeekBonusItemViewModel[]> items { get; }
         IAtom<bool> canGrab { get; }
         IAtom<string> timeLeft { get; }
-        Action onGrab { get; }
         void OnGrabClick();
     }
 

@@ -15,7 +15,6 @@ namespace Assets.game.views.weekBonus.items {
         IAtom<string> type { get; }
         IAtom<string> day { get; }
         IAtom<WeekBonusItemState> state { get; }
-        string key { get; set; }
     }
 
     public interface IWeekBonusKnifeItemViewModel : IWeekBonusItemViewModel {
