@@ -3,6 +3,7 @@ using System.Linq;
 using System.Text;
 using Assets.game.scenes;
 using Assets.game.views;
+using Assets.game.views.tutorialMask;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -34,12 +35,14 @@ public static class ScreenReader {
     /// <summary>
     /// Clicks the first active, interactable button of that name; false when there is none. As a
     /// popup does, the topmost UI view with buttons covers the UI views under it; the top bar stays.
+    /// A shown tutorial mask covers everything but its target button.
     /// </summary>
     public static bool Click(string name) {
         var views = Views().ToList();
         var top = views.FirstOrDefault(v => v.transform.parent == UIViews.root && v.GetComponentInChildren<Button>(false) != null);
+        var mask = views.SelectMany(v => v.GetComponentsInChildren<TutorialMaskView>(false)).FirstOrDefault();
         var button = views.Where(v => v == top || v.transform.parent != UIViews.root).SelectMany(v => v.GetComponentsInChildren<Button>(false)).FirstOrDefault(b => b.gameObject.name == name && b.interactable);
-        if(button == null) return false;
+        if(button == null || mask != null && button != mask.target) return false;
         button.onClick.Invoke();
         return true;
     }

@@ -418,7 +418,7 @@ namespace Assets.game.scenes.collection
                 // other result is ignored silently.
                 if(result != BuyItemCommandResult.Success && result != BuyItemCommandResult.Processed)
                     return;
-                // Only ad and token prices are reported; other price types send no purchase event.
+                // Only ad and IAP prices are reported; other price types send no purchase event.
                 switch (knifeDef.price.type)
 	            {
                     case PriceType.Ads:

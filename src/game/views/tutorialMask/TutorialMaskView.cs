@@ -32,6 +32,13 @@ namespace Assets.game.views.tutorialMask {
         }
 
         /// <summary>
+        /// While the mask is shown, only this button can be pressed.
+        /// </summary>
+        public Button target {
+            get { return m_target; }
+        }
+
+        /// <summary>
         /// Shows the hint; the future completes once the target was pressed, onCompleted ran and the
         /// hint is hidden.
         /// </summary>
