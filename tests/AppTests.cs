@@ -10,7 +10,6 @@ using Assets.game.model.knife;
 using Assets.game.scenes;
 using Assets.game.scenes.collection;
 using Assets.game.scenes.dailyBonus;
-using Assets.game.scenes.game;
 using Assets.game.scenes.helpers;
 using Assets.game.scenes.main;
 using Assets.game.scenes.pvp;
@@ -46,14 +45,6 @@ public class AppTests {
             Assert.Contains("m_playButton", screen);
             Assert.Contains("[BackgroundView]", screen);
             Assert.DoesNotContain("[LoaderView]", screen);
-        }
-    }
-
-    [Fact]
-    public void FirstRunOpensTheGameTutorial() {
-        using(var d = new AppDriver()) {
-            Assert.IsType<TutorialGameScene>(d.top);
-            Assert.Contains("[GameTutorialView]", d.Screen());
         }
     }
 

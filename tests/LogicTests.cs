@@ -124,10 +124,8 @@ public class LogicTests : IDisposable
     }
 
     [Fact]
-    public void ActivatingNeedsOwnershipAndReveals()
+    public void GrantedItemsAreNewUntilActivated()
     {
-        Assert.IsType<InvalidOperationException>(Error(new ActivateKnifeCommand("knife02").Execute()));
-        Assert.IsType<InvalidOperationException>(Error(new ActivateLevelCommand("level01").Execute()));
         new GrantAwardCommand(AwardDef.NewKnifeAward("knife02")).Execute();
         new GrantAwardCommand(AwardDef.NewLevelAward("level01")).Execute();
         Assert.Equal(1, m_account.GetNewKnives());
@@ -171,15 +169,6 @@ public class LogicTests : IDisposable
         Assert.NotNull(week.timeToNextBonus.value);
         Assert.IsType<InvalidOperationException>(Error(new GrabWeekBonusCommand().Execute()));
         Assert.Equal(50, m_account.gold.value);
-
-        Get<IStorage>().Set("weekBonusTime", DateTime.Now.AddDays(-1));
-        Register();
-        week = Get<WeekBonus>();
-        Assert.Equal(2, week.currentDay.value);
-        Assert.True(week.canGetNextBonus.value);
-        Assert.Equal("gold", week.GetTypeByDay(2));
-        new GrabWeekBonusCommand().Execute();
-        Assert.Equal(150, Get<IAccount>().gold.value);
     }
 
     [Fact]

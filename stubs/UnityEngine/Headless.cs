@@ -23,7 +23,7 @@ public static class Headless {
 	public static void PressEscape() => s_escape = true;
 
 	// One frame: time, input (moves up to and including one press or release), finished loads, onFrame,
-	// physics, Start, Update, coroutines, LateUpdate.
+	// Start, Update, coroutines, LateUpdate.
 	public static void Frame(float deltaTime) {
 		Time.Advance(deltaTime);
 		int button = 0;
@@ -37,7 +37,6 @@ public static class Headless {
 		foreach(var r in s_requests) r.isDone = true;
 		s_requests.Clear();
 		onFrame?.Invoke();
-		Physics2D.Step(Time.deltaTime);
 		var all = All<Behaviour>();
 		foreach(var b in all) {
 			if(!b.m_started && Live(b)) {

@@ -1,13 +1,10 @@
-// Stand-in for the Unity engine: 2D physics without collisions (a Dynamic body falls and spins, Kinematic keeps its values).
+// Stand-in for the Unity engine: 2D physics bodies that keep the values set on them (nothing is simulated).
 using System;
 
 namespace UnityEngine;
 
 public static class Physics2D {
 	public static bool autoSimulation { get; set; } = true;
-	internal static void Step(float dt) {
-		if(autoSimulation && dt > 0) Headless.All<Rigidbody2D>().ForEach(b => b.Step(dt));
-	}
 }
 
 public enum RigidbodyType2D { Dynamic, Kinematic }
@@ -40,16 +37,5 @@ public sealed class Rigidbody2D : Component {
 	}
 	public void AddTorque(float torque, ForceMode2D mode) {
 		if(moves) angularVelocity += torque * 180 / Mathf.PI;
-	}
-	internal void Step(float dt) {
-		if(!moves) return;
-		var v = velocity + new Vector2(0, -9.81f) * gravityScale * dt;
-		float w = angularVelocity;
-		if((constraints & RigidbodyConstraints2D.FreezePositionX) != 0) v.x = 0;
-		if((constraints & RigidbodyConstraints2D.FreezeRotation) != 0) w = 0;
-		velocity = v;
-		angularVelocity = w;
-		transform.position = transform.position + (Vector3)(v * dt);
-		transform.rotation = Quaternion.Euler(0, 0, w * dt) * transform.rotation;
 	}
 }

@@ -93,7 +93,7 @@ public static class RectTransformUtility {
 }
 
 // Unity's rule over Newtonsoft: public and [SerializeField] fields by name, no properties.
-public static class JsonUtility {
+internal static class JsonUtility {
 	static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings {
 		ContractResolver = new Prefabs.FieldResolver(), ObjectCreationHandling = ObjectCreationHandling.Replace
 	};

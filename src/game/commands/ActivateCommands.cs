@@ -1,4 +1,3 @@
-using System;
 using Assets.game.logic.account;
 using Assets.game.model.knife;
 using Assets.game.model.level;
@@ -7,7 +6,7 @@ using DraneTro.Unity;
 
 namespace Assets.game.commands
 {
-    // Makes an owned knife the one played with.
+    // Makes a knife the one played with.
     public class ActivateKnifeCommand : ICommand
     {
         private readonly IAccount m_account = Locator.Resolve<IAccount>();
@@ -22,16 +21,11 @@ namespace Assets.game.commands
 
         public Future Execute()
         {
-            return Future.Sync(() =>
-            {
-                if(!m_account.HasKnife(m_key))
-                    throw new InvalidOperationException("Knife not owned " + m_key);
-                m_account.SetActiveKnife(m_key);
-            });
+            return Future.Sync(() => m_account.SetActiveKnife(m_key));
         }
     }
 
-    // Makes an owned level the background of the menu and the game.
+    // Makes a level the background of the menu and the game.
     public class ActivateLevelCommand : ICommand
     {
         private readonly IAccount m_account = Locator.Resolve<IAccount>();
@@ -46,12 +40,7 @@ namespace Assets.game.commands
 
         public Future Execute()
         {
-            return Future.Sync(() =>
-            {
-                if(!m_account.HasLevel(m_key))
-                    throw new InvalidOperationException("Level not owned " + m_key);
-                m_account.SetActiveLevel(m_key);
-            });
+            return Future.Sync(() => m_account.SetActiveLevel(m_key));
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Assets.game.logic.knifeSetsRepo
 
         public KnifeSetDef GetKnifeSet(string key)
         {
-            return Array.Find(m_sets, s => s.key == key) ?? throw new ArgumentException("Unknown knife set " + key);
+            return Array.Find(m_sets, s => s.key == key);
         }
 
         public bool IsAward(AwardDef award)

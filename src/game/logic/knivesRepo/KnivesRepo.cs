@@ -16,7 +16,7 @@ namespace Assets.game.logic.knivesRepo
 
         public KnifeDef GetKnife(string key)
         {
-            return Array.Find(m_knives, k => k.key == key) ?? throw new ArgumentException("Unknown knife " + key);
+            return Array.Find(m_knives, k => k.key == key);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Assets.game.logic.levelsRepo
 
         public LevelDef GetLevel(string key)
         {
-            return Array.Find(m_levels, l => l.key == key) ?? throw new ArgumentException("Unknown level " + key);
+            return Array.Find(m_levels, l => l.key == key);
         }
     }
 }
