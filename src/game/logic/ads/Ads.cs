@@ -14,15 +14,10 @@ namespace Assets.game.logic.ads
 
         public bool IsRouletteRewardedReady { get { return m_ads.isRewardedAdAvailable; } }
 
-        public Future ShowRouletteRewarded()
-        {
-            return ShowRewarded();
-        }
-
         /// <summary>
         /// Fails with OperationCanceledException unless a video was ready and finished.
         /// </summary>
-        public Future ShowRewarded()
+        public Future ShowRouletteRewarded()
         {
             if(!m_ads.isRewardedAdAvailable)
                 return Future.Error(new OperationCanceledException("Rewarded ad not ready"));

@@ -69,7 +69,7 @@ namespace Assets.game.scenes.commands
             switch(m_price.type)
             {
                 case PriceType.Ads:
-                    return m_ads.ShowRewarded().Then(() =>
+                    return m_ads.ShowRouletteRewarded().Then(() =>
                     {
                         m_adsStore.Add(m_itemKey);
                         return Future.Value(m_adsStore.Left(m_itemKey, m_price.amount) == 0 ? BuyItemCommandResult.Success : BuyItemCommandResult.Processed);

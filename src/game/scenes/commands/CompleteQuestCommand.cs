@@ -38,7 +38,7 @@ namespace Assets.game.scenes.commands
                 return Complete(quest);
             if(!m_tryBuy)
                 return Future.Error(new InvalidOperationException("Quest not completed"));
-            return FutureUtils.CatchCancel(m_ads.ShowRewarded().Then(() =>
+            return FutureUtils.CatchCancel(m_ads.ShowRouletteRewarded().Then(() =>
             {
                 m_analytics.WatchGameRewardedAd(quest.settings.award.amount);
                 m_quests.Unlock();
