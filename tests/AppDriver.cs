@@ -49,6 +49,15 @@ sealed class AppDriver : IDisposable {
     public string Screen() { return ScreenReader.Screen(); }
     public T View<T>() { return ScreenReader.Views().Select(v => v.GetComponent<T>()).First(v => v != null); }
 
+    // What the run prints (the engine stand-in logs errors and exceptions to the console).
+    public static string Output(Action run) {
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try { run(); } finally { Console.SetOut(console); }
+        return output.ToString();
+    }
+
     public void Wait(float seconds) {
         for(int i = 0; i < Math.Max(1, Math.Round(seconds / FRAME)); i++) Headless.Frame(FRAME);
     }

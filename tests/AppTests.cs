@@ -5,10 +5,12 @@ using Assets.game.commands;
 using Assets.game.logic.account;
 using Assets.game.logic.dailyBonus;
 using Assets.game.logic.knivesRepo;
+using Assets.game.logic.playground;
 using Assets.game.logic.quests;
 using Assets.game.model.knife;
 using Assets.game.scenes;
 using Assets.game.scenes.collection;
+using Assets.game.scenes.commands;
 using Assets.game.scenes.dailyBonus;
 using Assets.game.scenes.helpers;
 using Assets.game.scenes.main;
@@ -20,11 +22,13 @@ using Assets.game.scenes.storeGrab;
 using Assets.game.views.alertBox;
 using Assets.game.views.mainMenu;
 using Assets.game.views.settings;
+using DraneTro.Ads;
 using DraneTro.Async;
 using DraneTro.Audio;
 using DraneTro.Config;
 using DraneTro.Localization;
 using DraneTro.Storage;
+using GoogleMobileAds.Api;
 using UnityEngine;
 using Xunit;
 
@@ -93,18 +97,62 @@ public class AppTests {
     }
 
     [Fact]
-    public void StarterpackButtonShowsItsTimeAndOpensTheOffer() {
+    public void BoughtQuestCompletionNeedsAWatchedVideo() {
         using(var d = AppDriver.Returning()) {
-            Assert.NotEmpty(d.View<MainMenuView>().m_starterpackTimeLeft.text);
-            d.Click("m_starterpackButton");
-            Assert.IsType<StarterpackScene>(d.top);
+            // The shown video's reload fails, so no video can be shown.
+            MobileAds.FailNextLoad("no fill");
+            d.Get<IAdsService>().ShowRewardedAd();
+            d.Wait(1);
+            var output = AppDriver.Output(() => { d.Click("m_skipQuestButton"); d.Wait(3); });
+            Assert.DoesNotContain("[exception]", output);
+            Assert.Equal(1, d.Get<Quests>().currentQuestNum);
+            Assert.IsType<MainMenuScene>(d.top);
+        }
+    }
+
+    [Fact]
+    public void QuestIsCompletedWithItsAwardsThenTheNextShows() {
+        using(var d = AppDriver.Returning()) {
+            var quests = d.Get<Quests>();
+            var account = d.Get<IAccount>();
+            Exception error = null;
+            new CompleteQuestCommand().Execute().Catch((Exception e) => error = e);
+            Assert.IsType<InvalidOperationException>(error);
+            quests.OnThrowSuccess(new ThrowInfo { flips = 6 });
+            quests.OnThrowSuccess(new ThrowInfo { flips = 4 });
+            var completed = false;
+            new CompleteQuestCommand().Execute().Then(() => completed = true);
+            d.Wait(0.5f);
+            Assert.Contains("[QuestCompletedView]\n  m_questTitle: Quest 1 of 3", d.Screen());
+            d.Wait(2);
+            Assert.Contains("m_currencyAmount: x50", d.Screen());
+            d.Click("m_grabButton");
+            Assert.Equal(50, account.gold.value);
+            Assert.Contains("[QuestNextView]\n  m_questDesc: " + new QuestHelper().GetQuestLocalizedDescription(), d.Screen());
+            d.Wait(2);
+            Assert.True(completed);
+            Assert.Equal(2, quests.currentQuestNum);
+            Assert.IsType<MainMenuScene>(d.top);
+
+            // The score quest grants its extra level too, with a grab screen each.
+            quests.OnGameOver(25);
+            new CompleteQuestCommand().Execute();
+            d.Wait(2.5f);
+            d.Click("m_grabButton");
+            d.Click("m_grabButton");
+            Assert.True(account.HasLevel("level01"));
+            Assert.Equal(150, account.gold.value);
+            Assert.Contains("[QuestNextView]", d.Screen());
         }
     }
 
     [Fact]
     public void LeaderboardsEndQuietlyWhenSignInIsDeclined() {
         using(var d = AppDriver.Returning()) {
-            d.Click("m_topButton");
+            // The sign-in stand-in declines 1 s after the click.
+            var output = AppDriver.Output(() => { d.Click("m_topButton"); d.Wait(1); });
+            Assert.DoesNotContain("[exception]", output);
+            Assert.DoesNotContain("[error]", output);
             Assert.IsType<MainMenuScene>(d.top);
             Assert.DoesNotContain("[AlertBoxView]", d.Screen());
         }

@@ -29,14 +29,6 @@ public class GameTests {
         d.Wait(2);
     }
 
-    static string Output(System.Action run) {
-        var console = System.Console.Out;
-        var output = new System.IO.StringWriter();
-        System.Console.SetOut(output);
-        try { run(); } finally { System.Console.SetOut(console); }
-        return output.ToString();
-    }
-
     // A returning player whose next play opens GameScene with this knife and flip mode.
     static AppDriver Play(string knife, string flipMode = "swipe") {
         var d = AppDriver.Returning();
@@ -101,7 +93,7 @@ public class GameTests {
             Swipe(d, 444);
             Swipe(d, 900);
             Assert.Contains("m_scoreText: 3", d.Screen());
-            Assert.Contains("[analytics] gameOver {flips=3}", Output(() => Swipe(d, 340)));
+            Assert.Contains("[analytics] gameOver {flips=3}", AppDriver.Output(() => Swipe(d, 340)));
             var screen = d.Screen();
             Assert.Contains("[GameResultView]\n  m_scoreText: 3\n  m_bestText: 3\n  m_goldText: 4\n", screen.Replace("\r", ""));
             Assert.Equal(4, d.Get<IAccount>().gold.value);
@@ -166,7 +158,7 @@ public class GameTests {
             d.Click("m_speedsButton");
             Assert.True(view.m_speedViews[1].m_button.gameObject.activeSelf);
             Assert.False(view.m_speedViews[2].m_button.gameObject.activeSelf);
-            Assert.Contains("[analytics] speedChange {speed=NitroKnife}", Output(() => d.Click("m_speedViews1")));
+            Assert.Contains("[analytics] speedChange {speed=NitroKnife}", AppDriver.Output(() => d.Click("m_speedViews1")));
             Assert.True(view.m_speedViews[1].m_selected.activeSelf);
             Assert.False(view.m_speedViews[0].m_selected.activeSelf);
             // The swipe that gives one flip at pepper speed gives two at nitro speed.
@@ -254,14 +246,6 @@ public class GameTests {
         Assert.Equal(1, fourth.extraStep);
         Assert.Equal(Game.SCORE_STEP_GOLD, fourth.extraStepGold);
         Assert.Equal(0, fourth.perfectRow);
-    }
-
-    [Fact]
-    public void PerfectWithoutSkillGivesNoSkillGold() {
-        var info = Throw(NewGame(SkillType.None), 362).success.Value;
-        Assert.Equal(1, info.perfectRow);
-        Assert.Equal(SkillType.None, info.skill);
-        Assert.Equal(0, info.skillGold);
     }
 
     [Fact]

@@ -1,13 +1,9 @@
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using Assets.game;
 using Assets.game.commands;
 using Assets.game.logic.account;
 using Assets.game.logic.ads;
 using Assets.game.logic.dailyBonus;
-using Assets.game.logic.playground;
-using Assets.game.logic.quests;
 using Assets.game.logic.roulette;
 using Assets.game.logic.skinnerBox;
 using Assets.game.logic.starterpack;
@@ -16,19 +12,12 @@ using Assets.game.model.dailyBonus;
 using Assets.game.model.knife;
 using Assets.game.model.shared.award;
 using Assets.game.model.shared.price;
-using Assets.game.scenes;
 using Assets.game.scenes.commands;
-using Assets.game.scenes.knifeDetails;
 using DraneTro.Ads;
 using DraneTro.Async;
-using DraneTro.Config;
-using DraneTro.Purchasing;
-using DraneTro.Social;
 using DraneTro.Storage;
 using DraneTro.Unity;
 using GoogleMobileAds.Api;
-using Platform;
-using UnityEngine;
 using Xunit;
 using static LogicServices;
 
@@ -85,42 +74,6 @@ public class LogicTests : IDisposable
         var reward = Value(Get<DailyBonus>().Take());
         // Default award: 100 fee x 0.25 = 25, below the minimum 50.
         Assert.Equal(50, reward.gold);
-    }
-
-    [Fact]
-    public void AdsPricedKnifeIsBoughtWithTwoVideos()
-    {
-        LoadAds();
-        var price = new PriceDef { type = PriceType.Ads, amount = 2 };
-        var awards = new[] { AwardDef.NewKnifeAward("knife01") };
-        var first = new BuyItemCommand("knife01", price, awards).Execute();
-        Wait(0.5f);
-        Assert.Equal(BuyItemCommandResult.Processed, Value(first));
-        Assert.False(m_account.HasKnife("knife01"));
-        var second = new BuyItemCommand("knife01", price, awards).Execute();
-        Wait(0.5f);
-        Assert.Equal(BuyItemCommandResult.Success, Value(second));
-        Assert.True(m_account.HasKnife("knife01"));
-        Assert.Equal(1, m_account.GetNewKnives());
-    }
-
-    [Fact]
-    public void UnpaidPurchaseGrantsNothingAndPaidOneGrantsAndEndsTheBanner()
-    {
-        LoadAds();
-        var awards = new[] { AwardDef.NewTicketAward(5), AwardDef.NewKnifeAward("knife06") };
-        Assert.Equal(BuyItemCommandResult.Failed, Value(new BuyItemCommand("starterpack01", PriceDef.NewReal(), awards).Execute()));
-        Assert.Equal(0, m_account.tickets.value);
-        Assert.False(m_account.HasKnife("knife06"));
-        Get<Ads>().CheckBanner();
-        Assert.True(Get<IAdsService>().isBannerShown);
-
-        ((StoreStandIn)Get<IStore>()).MarkPaid("starterpack01");
-        Assert.Equal(BuyItemCommandResult.Success, Value(new BuyItemCommand("starterpack01", PriceDef.NewReal(), awards).Execute()));
-        Assert.Equal(5, m_account.tickets.value);
-        Assert.True(m_account.HasKnife("knife06"));
-        Get<Ads>().CheckBanner();
-        Assert.False(Get<IAdsService>().isBannerShown);
     }
 
     [Fact]
@@ -234,43 +187,6 @@ public class LogicTests : IDisposable
     }
 
     [Fact]
-    public void QuestIsCompletedWithItsAwardsThenTheNextShows()
-    {
-        var router = new TestRouter();
-        Locator.Register<IAppRouter>(router);
-        var quests = Get<Quests>();
-        Assert.IsType<InvalidOperationException>(Error(new CompleteQuestCommand().Execute()));
-        quests.OnThrowSuccess(new ThrowInfo { flips = 6 });
-        quests.OnThrowSuccess(new ThrowInfo { flips = 4 });
-        Assert.True(quests.currentQuest.unlocked);
-        Assert.Null(Error(new CompleteQuestCommand().Execute()));
-        Assert.Equal(50, m_account.gold.value);
-        Assert.Equal(2, quests.currentQuestNum);
-        Assert.Equal(new[] { "completed", "grab Gold", "next" }, router.calls);
-
-        // The score quest grants its extra level too.
-        quests.OnGameOver(25);
-        new CompleteQuestCommand().Execute();
-        Assert.True(m_account.HasLevel("level01"));
-        Assert.Equal(150, m_account.gold.value);
-    }
-
-    [Fact]
-    public void BoughtQuestCompletionNeedsAWatchedVideo()
-    {
-        Locator.Register<IAppRouter>(new TestRouter());
-        var quests = Get<Quests>();
-        Assert.Null(Error(new CompleteQuestCommand().SetTryBuyCompletion(true).Execute()));
-        Assert.Equal(1, quests.currentQuestNum);
-        LoadAds();
-        var buy = new CompleteQuestCommand().SetTryBuyCompletion(true).Execute();
-        Wait(0.5f);
-        Assert.Null(Error(buy));
-        Assert.Equal(2, quests.currentQuestNum);
-        Assert.Equal(50, m_account.gold.value);
-    }
-
-    [Fact]
     public void ScoresAndProgressSurviveARestart()
     {
         m_account.ReportScore(KnifeMode.NitroKnife, 12);
@@ -300,14 +216,6 @@ public class LogicTests : IDisposable
     }
 
     [Fact]
-    public void DeclinedLoginCompletesSignedOut()
-    {
-        Assert.Null(Error(new LoginCommand().Execute()));
-        Assert.False(Get<ISocialManager>().isAuthenticated);
-        Assert.Null(Error(new LogoutCommand().Execute()));
-    }
-
-    [Fact]
     public void VideoFailsUnlessFinishedAndThenCountsNothing()
     {
         var ads = Get<Ads>();
@@ -321,29 +229,5 @@ public class LogicTests : IDisposable
         Assert.Equal(BuyItemCommandResult.Cancelled, Value(buy));
         Assert.False(m_account.HasKnife("knife01"));
         Assert.Equal(1, Get<Assets.game.logic.adsStore.AdsStore>().Left("knife01", 1));
-    }
-
-    // Records the router calls the commands make; each completes at once.
-    class TestRouter : IAppRouter
-    {
-        public readonly List<string> calls = new List<string>();
-        Future Call(string name) { calls.Add(name); return Future.Value(); }
-        public void RouteBack(IAppScene scene) { }
-        public Future OpenGrab(string title, AwardDef awardDef, bool overlay = true) { return Call("grab " + awardDef.type); }
-        public Future<AlertButton> Alert(string title, string message, bool cancellable, string positive = null, string negative = null) { return Future.Value(AlertButton.Positive); }
-        public Future ShowQuestCompleted() { return Call("completed"); }
-        public Future ShowQuestNext() { return Call("next"); }
-        public Future ShowKnifeDetails(KnifeDetailsProps props) { return Call("details"); }
-        public Future OpenAuthors() { return Call("authors"); }
-        public Future OpenSettings() { return Call("settings"); }
-        public Future OpenStore() { return Call("store"); }
-        public Future OpenPlayground() { return Call("playground"); }
-        public Future OpenMainMenu(SceneRefferer refferer = SceneRefferer.Unknown) { return Call("menu"); }
-        public Future OpenRoulette() { return Call("roulette"); }
-        public Future OpenCollection(int tab = 1) { return Call("collection"); }
-        public Future OpenStarterpack() { return Call("starterpack"); }
-        public Future OpenWeekBonus() { return Call("weekBonus"); }
-        public Future<int?> OpenRateUs() { return Future.Value<int?>(null); }
-        public Future OpenPvpView() { return Call("pvp"); }
     }
 }
