@@ -17,7 +17,6 @@ using Assets.game.scenes.main;
 using Assets.game.scenes.pvp;
 using Assets.game.scenes.roulette;
 using Assets.game.scenes.settings;
-using Assets.game.scenes.starterpack;
 using Assets.game.scenes.storeGrab;
 using Assets.game.views.alertBox;
 using Assets.game.views.mainMenu;
@@ -115,9 +114,7 @@ public class AppTests {
         using(var d = AppDriver.Returning()) {
             var quests = d.Get<Quests>();
             var account = d.Get<IAccount>();
-            Exception error = null;
-            new CompleteQuestCommand().Execute().Catch((Exception e) => error = e);
-            Assert.IsType<InvalidOperationException>(error);
+            Assert.IsType<InvalidOperationException>(LogicServices.Error(new CompleteQuestCommand().Execute()));
             quests.OnThrowSuccess(new ThrowInfo { flips = 6 });
             quests.OnThrowSuccess(new ThrowInfo { flips = 4 });
             var completed = false;
