@@ -22,11 +22,11 @@ public class GameTests {
     // height_multiplier (Swipe divides dy by it); a pepper knife turns 27 degrees per unit of force.
     const float FRAME = 1 / 30f;
 
-    static void Swipe(AppDriver d, float dy) {
+    static void Swipe(AppDriver d, float dy, float wait = 2) {
         Headless.PointerDown(540, 300);
         Headless.Frame(FRAME);
         Headless.PointerUp(540, 300 + dy / d.Get<IConfig>().GetNode("throw").GetFloat("height_multiplier", 1));
-        d.Wait(2);
+        d.Wait(wait);
     }
 
     // A returning player whose next play opens GameScene with this knife and flip mode.
@@ -164,6 +164,11 @@ public class GameTests {
             // The swipe that gives one flip at pepper speed gives two at nitro speed.
             Swipe(d, 444);
             Assert.Contains("m_scoreText: 2", d.Screen());
+            // A throw right after a landing short of perfect passes two flips while that
+            // success still fades; the counter shows them.
+            Swipe(d, 457, 0.7f);
+            Swipe(d, 666, 0.8f);
+            Assert.Contains("m_text: 2 flips", d.Screen());
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Assets.game;
 using Assets.game.commands;
 using Assets.game.logic.account;
@@ -13,6 +14,7 @@ using Assets.game.model.knife;
 using Assets.game.model.shared.award;
 using Assets.game.model.shared.price;
 using Assets.game.scenes.commands;
+using Assets.game.scenes.roulette;
 using DraneTro.Ads;
 using DraneTro.Async;
 using DraneTro.Storage;
@@ -162,9 +164,16 @@ public class LogicTests : IDisposable
     [Fact]
     public void RouletteDrawsNoOwnedKnife()
     {
+        // The spinning strip leaves out a knife category of epic items once no epic knife is left.
+        var roulette = Get<Roulette>();
+        var knives = roulette.GetCategories().First(c => c.type == "knife");
+        knives.items = knives.items.Where(o => o.knifeRarity == "epic").ToArray();
+        m_account.AddKnife("knife05");
+        var roller = new RouletteRollerModel();
+        for(int i = 0; i < 100; i++)
+            Assert.NotEqual("knife", roller.GetRandomItem().type.value);
         foreach(var knife in new[] { "knife02", "knife04", "knife05" })
             m_account.AddKnife(knife);
-        var roulette = Get<Roulette>();
         roulette.UpdateItemsAmounts(100);
         for(int i = 0; i < 100; i++)
             Assert.NotEqual(AwardType.Knife, roulette.Draw().type);

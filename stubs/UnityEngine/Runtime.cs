@@ -26,6 +26,7 @@ public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 public enum KeyCode { Escape = 27 }
 
 public struct Touch {
+	public int fingerId { get; set; }
 	public TouchPhase phase { get; set; }
 }
 

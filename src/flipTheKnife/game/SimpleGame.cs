@@ -64,7 +64,6 @@ namespace Assets.flipTheKnife.game
         /// </summary>
         public void Reset()
         {
-            m_state = GameState.Freeze;
             m_knifeRotation = Fixed.Zero;
             m_knifePosition = FixedVector2.Zero;
             m_knifeVelocity = FixedVector2.Zero;
@@ -223,10 +222,15 @@ namespace Assets.flipTheKnife.game
                 }
             }
 
-            // Only an unaccepted landing changes state; an accepted one stays Falling.
+            // An unaccepted landing frees the knife; an accepted one freezes it and ends the throw.
             if (!deflected)
             {
                 Free();
+            }
+            else
+            {
+                Freeze();
+                throwOver?.Invoke(new GameThrowResult() { skill = skill, perfectRow = flipped ? 1 : 0 });
             }
         }
 

@@ -146,7 +146,8 @@ namespace Assets.game.scenes {
                 }
 
             }
-            if(create) {
+            // A missing prefab stays cached as null and is not instantiated, so the preload ends.
+            if(create && m_prefabs[prefabPath] != null) {
                 var prefab = m_prefabs[prefabPath];
                 var gameObject = Object.Instantiate(prefab, root, false);
                 gameObject.SetActive(false);

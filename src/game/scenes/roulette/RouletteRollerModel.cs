@@ -83,9 +83,9 @@ namespace Assets.game.scenes.roulette
 		    // and keeps the last draw.
 		    for (int safeCounter = 0; ; ++safeCounter)
 			{
-				// Knife categories are dropped when no eligible knife remains, so an empty pick
-				// cannot happen for them.
-				var rouletteCategories = m_roulette.GetCategories().Where(c => c.type!="knife" || m_visibleKnives.value.Any()).ToArray();
+				// Categories are dropped when none of their items has an eligible knife left, so an
+				// empty pick cannot happen for them.
+				var rouletteCategories = m_roulette.GetCategories().Where(c => m_roulette.GetItems(c).Any(o => o.type!="knife" || m_visibleKnivesByRarity[o.knifeRarity].value.Any())).ToArray();
 				var category = rouletteCategories[Random.Range(0, rouletteCategories.Length)];
 			
 				var rouletteItems = m_roulette.GetItems(category).Where(o => o.type!="knife" || m_visibleKnivesByRarity[o.knifeRarity].value.Any()).ToArray();

@@ -63,12 +63,13 @@ namespace Assets.game.views.game
 
             if (count == 2)
             {
-                m_text.text = text;
                 var seq = Tween.parallel(
                     Tween.scaleTo(m_group.transform, scale, m_showDuration),
                     Tween.fromTo(m_group.alpha, alpha, m_showDuration, update: v => m_group.alpha = v)
                 );
+                // Set after DoTween, since cancelling a fading tween empties the text.
                 DoTween(seq);
+                m_text.text = text;
             }
             else
             {

@@ -8,9 +8,9 @@ namespace Assets.game.scenes.game.inputModules {
 			if(Input.touchCount != 1) {
 				return FingerState.None;
 			}
-			// Checks touch id 0 against the UI; ignoreUI lets a drag already in progress continue
-			// over UI elements.
-			if(!ignoreUI && EventSystem.current.IsPointerOverGameObject(0)) {
+			// Checks the touch's finger id against the UI; ignoreUI lets a drag already in progress
+			// continue over UI elements.
+			if(!ignoreUI && EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId)) {
 				return FingerState.None;
 			}
 			switch(Input.GetTouch(0).phase) {
