@@ -78,6 +78,7 @@ namespace Assets.game.scenes.roulette
 		public IRouletteRollerItemModel GetRandomItem()
 		{
             AwardDef wonReward;
+			Func<RouletteItem, bool> available = o => o.type!="knife" || m_visibleKnivesByRarity[o.knifeRarity].value.Any();
 
 		    // Rerolls until the reward passes the repeat check, but gives up after the sixth try
 		    // and keeps the last draw.
@@ -85,10 +86,10 @@ namespace Assets.game.scenes.roulette
 			{
 				// Categories are dropped when none of their items has an eligible knife left, so an
 				// empty pick cannot happen for them.
-				var rouletteCategories = m_roulette.GetCategories().Where(c => m_roulette.GetItems(c).Any(o => o.type!="knife" || m_visibleKnivesByRarity[o.knifeRarity].value.Any())).ToArray();
+				var rouletteCategories = m_roulette.GetCategories().Where(c => m_roulette.GetItems(c).Any(available)).ToArray();
 				var category = rouletteCategories[Random.Range(0, rouletteCategories.Length)];
 			
-				var rouletteItems = m_roulette.GetItems(category).Where(o => o.type!="knife" || m_visibleKnivesByRarity[o.knifeRarity].value.Any()).ToArray();
+				var rouletteItems = m_roulette.GetItems(category).Where(available).ToArray();
                 var item = rouletteItems[Random.Range(0, rouletteItems.Length)];
                 wonReward = GetRandomElement(item);
                 if (safeCounter >= 5 || CanBeNextReward(wonReward))
