@@ -214,7 +214,7 @@ public class GameTests {
         game.knife.moved += f => heights.Add(f.senterOfMassY);
         game.Throw(landingAngle / (KnifePhysicsModel.SPIN_PER_SPEED * 2 / KnifePhysicsModel.GRAVITY));
         while(game.knife.state == Knife.State.Flying)
-            game.Update(1 / 30f);
+            game.Update(FRAME);
         game.throwSuccess -= onSuccess;
         game.throwFail -= onFail;
         Assert.True(heights.Count >= 2 && heights[0] > 0 && System.Math.Abs(heights[heights.Count - 1]) < 0.01f);

@@ -72,8 +72,8 @@ namespace Assets.game.scenes {
             // root differs.
             if(m_gameObjects.TryGetValue(prefabPath, out stack) && stack.Count > 0) {
                 view = stack.Pop().GetComponent<TView>();
-                if(((Transform)view.rectTransform).parent != root) {
-                    ((Transform)view.rectTransform).SetParent(root, false);
+                if(view.rectTransform.parent != root) {
+                    view.rectTransform.SetParent(root, false);
                 }
             } else {
                 var prefab = LoadPrefab(prefabPath);
@@ -87,7 +87,7 @@ namespace Assets.game.scenes {
             }
             // Add throws if the same view is resolved twice without a Drop in between.
             m_pathes.Add(view, prefabPath);
-            ((Transform)view.rectTransform).SetAsLastSibling();
+            view.rectTransform.SetAsLastSibling();
             view.SetModel(model);
             return view;
         }
@@ -105,7 +105,7 @@ namespace Assets.game.scenes {
             }
 
             m_pathes.Remove(view);
-            ReturnGO(prefabPath, ((Component)view.rectTransform).gameObject);
+            ReturnGO(prefabPath, view.rectTransform.gameObject);
             view.ResetModel();
         }
 

@@ -19,9 +19,7 @@ namespace Assets.flipTheKnife.core.math
             // First, save the value of the bits to be "dropped" when the shift occurs.
             uint wrapped = number >> (32 - positions);
 
-            var result = BitConverter.ToInt32(BitConverter.GetBytes((number << positions) | wrapped), 0);
-
-            return result;
+            return BitConverter.ToInt32(BitConverter.GetBytes((number << positions) | wrapped), 0);
         }
 
     }

@@ -45,7 +45,7 @@ namespace Assets.game.scenes.dailyBonus {
                     var key = hours >= 1 ? "TIME_H_M" : minutes >= 1 ? "TIME_M_S" : "TIME_S";
                     return Localization.Localize(key, "hour", hours, "min", minutes, "sec", seconds);
                 }),
-                items = Atom.Func(() => Enumerable.Range(1, (int) m_weekBonus.daysCount).Select(day => CreateItemViewModel(m_weekBonus.GetAwardByDay(day), day)).ToArray()),
+                items = Atom.Func(() => Enumerable.Range(1, m_weekBonus.daysCount).Select(day => CreateItemViewModel(m_weekBonus.GetAwardByDay(day), day)).ToArray()),
                 onGrab = () => {
                     context.ExecuteCommand(new GrabWeekBonusCommand()).WhenComplete(() => router.RouteBack(this));
                 }

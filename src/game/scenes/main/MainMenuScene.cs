@@ -336,7 +336,7 @@ namespace Assets.game.scenes.main
                         .Then(
                             () => m_social.ReportScore(Defines.Leaderboards.ScoreByKM4,
                                 m_account.BestScoreByKnifeMode(KnifeMode.CherryKnife).value))
-                        .Then(() => m_social.ShowNativeLeaderboardUI((string)null))
+                        .Then(() => m_social.ShowNativeLeaderboardUI(null))
                     );
                 },
             };
@@ -362,8 +362,7 @@ namespace Assets.game.scenes.main
         Sprite LoadKnifeSprite(string knife)
         {
             var knifeDef = m_knivesRepo.GetKnife(knife);
-            var sprite = m_resources.LoadSprite(knifeDef.preview);
-            return sprite;
+            return m_resources.LoadSprite(knifeDef.preview);
         }
     }
 

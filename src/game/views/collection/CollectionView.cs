@@ -160,7 +160,7 @@ namespace Assets.game.views.collection {
         private void Clear() {
             foreach(var item in m_items) {
                 item.ResetModel();
-                Destroy(((Component)item.rectTransform).gameObject);
+                Destroy(item.rectTransform.gameObject);
             }
             m_items.Clear();
             m_shown = null;
