@@ -197,40 +197,40 @@ namespace Assets.flipTheKnife.game
 
             // A landing is accepted when within tolerance on either side; skill tolerances are
             // checked only when the base test fails.
-            bool deflected = left < m_proto.successDeflectionLeft || right < m_proto.successDeflectionRight;
+            bool success = left < m_proto.successDeflectionLeft || right < m_proto.successDeflectionRight;
 
-            if (!deflected && m_proto.hasSkillSuccessDeflection)
+            if (!success && m_proto.hasSkillSuccessDeflection)
             {
-                bool deflected_ = left < m_proto.skillSuccessDeflectionLeft || right < m_proto.skillSuccessDeflectionRight;
-                if (deflected_)
+                bool skillSuccess = left < m_proto.skillSuccessDeflectionLeft || right < m_proto.skillSuccessDeflectionRight;
+                if (skillSuccess)
                 {
                     skill |= SkillType.SuccessDeflection;
-                    deflected = true;
+                    success = true;
                 }
             }
 
-            bool flipped = left < m_proto.perfectDeflectionLeft || right < m_proto.perfectDeflectionRight;
+            bool perfect = left < m_proto.perfectDeflectionLeft || right < m_proto.perfectDeflectionRight;
 
-            if (!flipped && m_proto.hasSkillPerfectDeflection)
+            if (!perfect && m_proto.hasSkillPerfectDeflection)
             {
-                bool flipped_ = left < m_proto.skillPerfectDeflectionLeft || right < m_proto.skillPerfectDeflectionRight;
-                if (flipped_)
+                bool skillPerfect = left < m_proto.skillPerfectDeflectionLeft || right < m_proto.skillPerfectDeflectionRight;
+                if (skillPerfect)
                 {
                     skill |= SkillType.PerfectDeflection;
 
-                    flipped = true;
+                    perfect = true;
                 }
             }
 
             // An unaccepted landing frees the knife; an accepted one freezes it and ends the throw.
-            if (!deflected)
+            if (!success)
             {
                 Free();
             }
             else
             {
                 Freeze();
-                throwOver?.Invoke(new GameThrowResult() { skill = skill, perfectRow = flipped ? 1 : 0 });
+                throwOver?.Invoke(new GameThrowResult() { skill = skill, perfectRow = perfect ? 1 : 0 });
             }
         }
 

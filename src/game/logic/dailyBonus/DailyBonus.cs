@@ -36,14 +36,14 @@ namespace Assets.game.logic.dailyBonus
             timeLeft = Atom.Func(() =>
             {
                 var timePassed = DateTime.Now - m_lastTime.value;
-                var timeLeft = TimeSpan.FromMinutes(GetAward().intervalMinutes);
-                if (timePassed >= timeLeft)
+                var interval = TimeSpan.FromMinutes(GetAward().intervalMinutes);
+                if (timePassed >= interval)
                     return TimeSpan.Zero;
 
                 // Read only while counting down, so the remaining time refreshes each second and
                 // stops once it reaches zero.
                 m_timer.Get();
-                return timeLeft - timePassed;
+                return interval - timePassed;
             });
         }
 

@@ -25,9 +25,9 @@ namespace Assets.game.views.game
         protected override void Render()
         {
             base.Render();
-            var enabled = model.isPointerPressed.value;
+            var pressed = model.isPointerPressed.value;
             // The whole pointer is hidden while the pointer is not pressed.
-            if (!enabled)
+            if (!pressed)
             {
                 m_root.gameObject.SetActive(false);
                 return;

@@ -16,19 +16,19 @@ namespace Assets.game.views.game
         {
             var points = m_poly.points;
             // Seeds the scan with the first point, so the collider needs at least one point.
-            var avr = LocalPointToWorldSpace(points[0]);
+            var lowest = LocalPointToWorldSpace(points[0]);
             foreach (var colliderPoint in points)
             {
                 var newPoint = LocalPointToWorldSpace(colliderPoint);
-                if (newPoint.y < avr.y)
+                if (newPoint.y < lowest.y)
                 {
-                    avr = newPoint;
+                    lowest = newPoint;
                 }
             }
 
             // Takes X and Z from the lowest collider point, but its Y is the fixed deviation
             // height.
-            return new Vector3(avr.x, m_worldDiviation.y, avr.z);
+            return new Vector3(lowest.x, m_worldDiviation.y, lowest.z);
         }
 
         private Vector3 LocalPointToWorldSpace(Vector2 point)
@@ -156,14 +156,14 @@ namespace Assets.game.views.game
             m_cc.rigidbody2D.bodyType = RigidbodyType2D.Kinematic;
         }
 
-        private void Free(float rotationSpeed)
+        private void Free(float deviation)
         {
             m_cc.rigidbody2D.simulated = true;
             m_cc.rigidbody2D.bodyType = RigidbodyType2D.Dynamic;
             // The bounce angle is random between 60° and 120°, an upward cone of width π/3 centred
             // on straight up.
-            var k = Mathf.Lerp(Mathf.PI * 2f/3f, Mathf.PI * 1f / 3f, UnityEngine.Random.value);
-            var dir = new Vector2(Mathf.Cos(k), Mathf.Sin(k));
+            var angle = Mathf.Lerp(Mathf.PI * 2f/3f, Mathf.PI * 1f / 3f, UnityEngine.Random.value);
+            var dir = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
             dir *= m_def.bounceMultiplier * 1.1f;
             m_cc.rigidbody2D.constraints = RigidbodyConstraints2D.None;
             // Motion is cleared before the impulses, so the bounce does not depend on the throw.
@@ -172,7 +172,7 @@ namespace Assets.game.views.game
             m_cc.rigidbody2D.gravityScale = 1.7F;
             m_cc.rigidbody2D.AddForce(dir, ForceMode2D.Impulse);
             float factor = 0.01f;
-            m_cc.rigidbody2D.AddTorque(rotationSpeed * factor, ForceMode2D.Impulse);
+            m_cc.rigidbody2D.AddTorque(deviation * factor, ForceMode2D.Impulse);
         }
 
         private void OnThowSucces()
