@@ -60,14 +60,14 @@ namespace Assets.game.scenes
             m_backVisible.value = visible;
         }
 
-        public void SetTicketVisible(bool ticket)
+        public void SetTicketVisible(bool visible)
         {
-            m_ticketModel.SetVisible(ticket);
+            m_ticketModel.SetVisible(visible);
         }
 
-        public void SetGoldVisible(bool gold)
+        public void SetGoldVisible(bool visible)
         {
-            m_goldModel.SetVisible(gold);
+            m_goldModel.SetVisible(visible);
         }
 
         /// <summary>

@@ -75,8 +75,8 @@ namespace Assets.game.scenes.collection
                         m_analytics.TutorialUpdate(Defines.Tutorial.GrabKnifeSet, TutorialStepState.Completed);
                     }
                 };
-                var context = UIViews.Resolve<TutorialMaskCollectionView, ITutorialMaskCollectionViewModel>(Defines.UI.Tutorial, TutorialMaskCollectionViewModel.Instance);
-                m_tutorialMaskView = context.GetView("collectionGrabSet");
+                var tutorialMaskCollectionView = UIViews.Resolve<TutorialMaskCollectionView, ITutorialMaskCollectionViewModel>(Defines.UI.Tutorial, TutorialMaskCollectionViewModel.Instance);
+                m_tutorialMaskView = tutorialMaskCollectionView.GetView("collectionGrabSet");
                 m_tutorialMaskView.SetModel(model);
                 // Assumes the sets page's first panel is set00 with exactly two knives, so index 2
                 // is its locked award item; this holds only because the panel ordering puts an

@@ -31,11 +31,11 @@ namespace Assets.game.scenes.dailyBonus {
                 canGrab = Atom.Func(() => m_weekBonus.canGetNextBonus.value),
                 timeLeft = Atom.Func(() => {
                     // A null time means no countdown, shown as empty text.
-                    var canGrab = m_weekBonus.timeToNextBonus.value;
-                    if(canGrab == null) {
+                    var time = m_weekBonus.timeToNextBonus.value;
+                    if(time == null) {
                         return string.Empty;
                     }
-                    var timeSpan = canGrab.Value;
+                    var timeSpan = time.Value;
                     // Total hours, not the Hours part, so 1 day 2 h shows 26 h. 26:05:09 uses
                     // TIME_H_M; 0:05:09 uses TIME_M_S; 0:00:09 uses TIME_S. All three values are
                     // always passed.

@@ -20,8 +20,8 @@ namespace Assets.game.scenes.game {
 			m_text.value = Localization.Localize(textKey);
 		}
 
-		public void SetCounter(string val) {
-			m_counter.value = val;
+		public void SetCounter(string counter) {
+			m_counter.value = counter;
 		}
 	}
 }

@@ -43,7 +43,7 @@ namespace Assets.game.scenes.game {
 		const string FINAL = "final";
 		readonly Dictionary<string, State> m_states;
 
-		string m_text;
+		string m_textKey;
 
 		const float GAME_RESTART_TIME = 1f;
 
@@ -229,13 +229,13 @@ namespace Assets.game.scenes.game {
 			m_analytics.TutorialUpdate("TryFlip", TutorialStepState.Completed);
 		}
 
-		void SetText(string text) {
-			m_text = text;
+		void SetText(string textKey) {
+			m_textKey = textKey;
 			RenderText();
 		}
 
 		void RenderText() {
-			m_tutorialModel.SetText(m_text);
+			m_tutorialModel.SetText(m_textKey);
 		}
 
 		#endregion

@@ -48,8 +48,8 @@ namespace Assets.game.scenes.helpers
                 case PriceType.Ads:
                     // Shows how many ads remain to be watched for this item, out of the required
                     // amount.
-                    int num = m_adsStore.Left(itemKey, priceDef.amount);
-                    return Localization.Localize("PRICE_ADS", "num", num);
+                    int adsLeft = m_adsStore.Left(itemKey, priceDef.amount);
+                    return Localization.Localize("PRICE_ADS", "num", adsLeft);
                 case PriceType.IAP:
                     // An already owned product shows a restore label instead of a price.
                     if (m_store.HasProduct(itemKey))

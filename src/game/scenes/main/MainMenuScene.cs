@@ -169,10 +169,10 @@ namespace Assets.game.scenes.main
             {
                 var title = Localization.Localize("EXITGAME_POPUP_TITLE");
                 var desc = Localization.Localize("EXITGAME_POPUP_DESC");
-                var btn1 = Localization.Localize("EXITGAME_POPUP_OK");
-                var btn2 = Localization.Localize("EXITGAME_POPUP_NO");
+                var confirm = Localization.Localize("EXITGAME_POPUP_OK");
+                var cancel = Localization.Localize("EXITGAME_POPUP_NO");
 
-                return router.Alert(title, desc, true, positive: btn2, negative: btn1).Then((button) =>
+                return router.Alert(title, desc, true, positive: cancel, negative: confirm).Then((button) =>
                 {
                     if (button == AlertButton.Negative)
                     {

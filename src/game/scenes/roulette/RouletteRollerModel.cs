@@ -77,7 +77,7 @@ namespace Assets.game.scenes.roulette
 
 		public IRouletteRollerItemModel GetRandomItem()
 		{
-            AwardDef wonReward;
+            AwardDef reward;
 			Func<RouletteItem, bool> available = o => o.type!="knife" || m_visibleKnivesByRarity[o.knifeRarity].value.Any();
 
 		    // Rerolls until the reward passes the repeat check, but gives up after the sixth try
@@ -91,8 +91,8 @@ namespace Assets.game.scenes.roulette
 			
 				var rouletteItems = m_roulette.GetItems(category).Where(available).ToArray();
                 var item = rouletteItems[Random.Range(0, rouletteItems.Length)];
-                wonReward = GetRandomElement(item);
-                if (safeCounter >= 5 || CanBeNextReward(wonReward))
+                reward = GetRandomElement(item);
+                if (safeCounter >= 5 || CanBeNextReward(reward))
                     break;
 			}
 
@@ -100,9 +100,9 @@ namespace Assets.game.scenes.roulette
 			// before adding.
 			if (m_lastRewards.Count > 5)
 				m_lastRewards.Dequeue();
-			m_lastRewards.Enqueue(wonReward);
+			m_lastRewards.Enqueue(reward);
 
-			return GetRouletteRollerItemModel(wonReward);
+			return GetRouletteRollerItemModel(reward);
 		}
 
         private bool CanBeNextReward(AwardDef reward)
