@@ -35,12 +35,12 @@ namespace Assets.game.logic.quests
         public int currentQuestValue { get { return Math.Min(m_value.value, currentQuestTotal); } }
 
         /// <summary>
-        /// goal is the number of the quest that grants the award.
+        /// questNumber is the 1-based number of the quest that grants the award.
         /// </summary>
-        public bool IsQuestExtraAward(AwardDef award, out int goal)
+        public bool IsQuestExtraAward(AwardDef award, out int questNumber)
         {
-            goal = Array.FindIndex(m_quests, q => award.IsSame(q.settings.extraAward)) + 1;
-            return goal > 0;
+            questNumber = Array.FindIndex(m_quests, q => award.IsSame(q.settings.extraAward)) + 1;
+            return questNumber > 0;
         }
 
         public void OnThrowSuccess(ThrowInfo info)

@@ -90,9 +90,9 @@ namespace Assets.game.scenes.helpers
                     return Localization.Localize("COLLECTION_ROULETTE_BOX_AWARD");
             }
 
-            int goal;
-            if (m_quests.IsQuestExtraAward(awardDef, out goal))
-                return Localization.Localize("COLLECTION_QUEST_REQUIRED", "num", goal);
+            int questNumber;
+            if (m_quests.IsQuestExtraAward(awardDef, out questNumber))
+                return Localization.Localize("COLLECTION_QUEST_REQUIRED", "num", questNumber);
 
             return Localization.Localize("COLLECTION_NOTHING_REQUIRED");
         }
